@@ -1,0 +1,445 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace QrDisplayFree.Class
+{
+    /// <summary>
+    /// Serial-display helper: converts images to the display's 16-bit pixel format, opens whichever
+    /// serial wrapper serialType selects, validates port and payment fields, and sets or reads the
+    /// volume.
+    /// </summary>
+    public class DisPlayQR
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public byte[] ToBmp16(Bitmap filename)
+        {
+            // Works on a copy so the caller's bitmap is left undisposed and can keep being used.
+            Bitmap bitmap = new Bitmap(filename);
+            // Two bytes per pixel; a 320x240 image gives 153,600 bytes.
+            byte[] array = new byte[bitmap.Width * bitmap.Height * 2];
+            ushort num = 0;
+            ushort num2 = 0;
+            int num3 = 0;
+            int num4 = 0;
+            while (num4 < bitmap.Height)
+            {
+                int num5 = 0;
+                while (num5 < bitmap.Width)
+                {
+                    // Rows are read from the bottom up, so the first bytes hold the image's last
+                    // row; the display expects that order.
+                    Color pixel = bitmap.GetPixel(num5, bitmap.Height - num4 - 1);
+                    byte b = (byte)(pixel.R >> 3 & 31);
+                    pixel = bitmap.GetPixel(num5, bitmap.Height - num4 - 1);
+                    byte b2 = (byte)(pixel.G >> 2 & 63);
+                    pixel = bitmap.GetPixel(num5, bitmap.Height - num4 - 1);
+                    byte b3 = (byte)(pixel.B >> 3 & 31);
+                    ushort num6 = (ushort)(b << 11);
+                    num2 = (ushort)(b2 << 5);
+                    // RGB565 packs red into bits 11-15, green into 5-10 and blue into 0-4.
+                    // Example: pure white (255,255,255) gives 31<<11 | 63<<5 | 31 = 0xFFFF.
+                    num = (ushort)(num6 | num2 | (ushort)b3);
+                    // The high byte is written first (big-endian), so 0xF800 (pure red) becomes
+                    // bytes 0xF8, 0x00.
+                    array[num3] = (byte)(num >> 8);
+                    array[num3 + 1] = (byte)(num & 255);
+                    num3 += 2;
+                    num5++;
+                }
+                num4++;
+            }
+            bitmap.Dispose();
+            return array;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Open(bool showMsg)
+        {
+            // For this display type no serial port is used, so opening is skipped entirely.
+            if (Global.f.displayType.Trim().ToLower() == EncodedStrings.Get(20266))
+            {
+                return;
+            }
+            // serialType 1 selects MySerialCore; any other value uses MySerial. Both branches must
+            // stay in step.
+            if (Global.f.serialType != 1)
+            {
+                if (!MySerial.comSerial.IsOpen)
+                {
+                    try
+                    {
+                        MySerial.comSerial.Open();
+                        // An optional settle delay after opening, in milliseconds, before anything
+                        // is sent; zero or negative skips it.
+                        if (Global.f.usbdisplaysenddelaytimeafterconnect > 0)
+                        {
+                            Thread.Sleep(Global.f.usbdisplaysenddelaytimeafterconnect);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        // Open failures are swallowed; callers only see them when showMsg is true,
+                        // and the port simply stays closed.
+                        if (showMsg)
+                        {
+                            MessageBox.Show(ex.Message);
+                        }
+                    }
+                    return;
+                }
+            }
+            else if (!MySerialCore.comSerial.IsOpen)
+            {
+                try
+                {
+                    MySerialCore.comSerial.Open();
+                    if (Global.f.usbdisplaysenddelaytimeafterconnect > 0)
+                    {
+                        Thread.Sleep(Global.f.usbdisplaysenddelaytimeafterconnect);
+                    }
+                }
+                catch (Exception ex2)
+                {
+                    if (showMsg)
+                    {
+                        MessageBox.Show(ex2.Message);
+                    }
+                }
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool checkPort(bool showMsg)
+        {
+            // The same display type that skips opening also counts as a valid port.
+            if (Global.f.displayType.Trim().ToLower() == EncodedStrings.Get(20266))
+            {
+                return true;
+            }
+            try
+            {
+                if (Global.f.serialType == 1)
+                {
+                    // A missing field only returns false when showMsg is true; with showMsg false
+                    // the check falls through, and a null portName then throws into the catch
+                    // below, which still returns false.
+                    if (MySerialCore.comSerial == null)
+                    {
+                        if (showMsg)
+                        {
+                            MessageBox.Show(EncodedStrings.Get(35386));
+                            return false;
+                        }
+                    }
+                    if (MySerialCore.portName == null)
+                    {
+                        if (showMsg)
+                        {
+                            MessageBox.Show(EncodedStrings.Get(35386));
+                            return false;
+                        }
+                    }
+                    if (MySerialCore.portName.Trim().ToLower() == "")
+                    {
+                        if (showMsg)
+                        {
+                            MessageBox.Show(EncodedStrings.Get(35386));
+                            return false;
+                        }
+                    }
+                }
+                else
+                {
+                    if (MySerial.comSerial == null)
+                    {
+                        if (showMsg)
+                        {
+                            MessageBox.Show(EncodedStrings.Get(35386));
+                            return false;
+                        }
+                    }
+                    if (MySerial.portName == null)
+                    {
+                        if (showMsg)
+                        {
+                            MessageBox.Show(EncodedStrings.Get(35386));
+                            return false;
+                        }
+                    }
+                    if (MySerial.portName.Trim().ToLower() == "")
+                    {
+                        if (showMsg)
+                        {
+                            MessageBox.Show(EncodedStrings.Get(35386));
+                            return false;
+                        }
+                    }
+                }
+                // Reaching here means every check passed or was silenced by showMsg being false.
+                return true;
+            }
+            catch (Exception ex)
+            {
+                if (showMsg)
+                {
+                    MessageBox.Show(ex.Message);
+                }
+                try
+                {
+                    // Logging is best-effort; a failure while writing the log still yields false.
+                    Writer.Log(string.Concat(new object[]
+                    {
+                        Environment.NewLine,
+                        DateTime.Now,
+                        Environment.NewLine,
+                        EncodedStrings.Get(35444),
+                        ex.Message.ToString(),
+                        Environment.NewLine,
+                        ex.GetType(),
+                        Environment.NewLine,
+                        ex.StackTrace.ToString()
+                    }));
+                    return false;
+                }
+                catch
+                {
+                    return false;
+                }
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool checkVpa(bool showMsg, string amount)
+        {
+            if (Global.f.displayType.Trim().ToLower() == EncodedStrings.Get(20266))
+            {
+                return true;
+            }
+            try
+            {
+                // Like checkPort, each failed check returns false only when showMsg is true;
+                // otherwise null fields end in the catch and empty ones fall through to true.
+                if (Transaction.vpa == null)
+                {
+                    if (showMsg)
+                    {
+                        MessageBox.Show(EncodedStrings.Get(35490));
+                        return false;
+                    }
+                }
+                if (Transaction.vpa.Trim().ToLower() == "")
+                {
+                    if (showMsg)
+                    {
+                        MessageBox.Show(EncodedStrings.Get(35490));
+                        return false;
+                    }
+                }
+                if (Transaction.qrString == null)
+                {
+                    if (showMsg)
+                    {
+                        MessageBox.Show(EncodedStrings.Get(35538));
+                        return false;
+                    }
+                }
+                if (Transaction.qrString.Trim().ToLower() == "")
+                {
+                    if (showMsg)
+                    {
+                        MessageBox.Show(EncodedStrings.Get(35538));
+                        return false;
+                    }
+                }
+                if (Transaction.vpn == null)
+                {
+                    if (showMsg)
+                    {
+                        MessageBox.Show(EncodedStrings.Get(35596));
+                        return false;
+                    }
+                }
+                if (Transaction.vpn.Trim().ToLower() == "")
+                {
+                    if (showMsg)
+                    {
+                        MessageBox.Show(EncodedStrings.Get(35596));
+                        return false;
+                    }
+                }
+                double num;
+                // The amount is only checked to be numeric; its parsed value is not used or
+                // range-checked.
+                if (!double.TryParse(amount, out num))
+                {
+                    if (showMsg)
+                    {
+                        MessageBox.Show(EncodedStrings.Get(35644));
+                        return false;
+                    }
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                if (showMsg)
+                {
+                    MessageBox.Show(ex.Message);
+                }
+                try
+                {
+                    Writer.Log(string.Concat(new object[]
+                    {
+                        Environment.NewLine,
+                        DateTime.Now,
+                        Environment.NewLine,
+                        EncodedStrings.Get(35680),
+                        ex.Message.ToString(),
+                        Environment.NewLine,
+                        ex.GetType(),
+                        Environment.NewLine,
+                        ex.StackTrace.ToString()
+                    }));
+                }
+                catch
+                {
+                }
+                return false;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public string SetVolume(string volume)
+        {
+            // Holding lockscreen keeps other screen writes off the port, so the reply read below
+            // belongs to this command.
+            lock (Global.f.lockscreen)
+            {
+                try
+                {
+                    this.Open(true);
+                    // Clearing the shared receive buffer before sending means stale data cannot be
+                    // taken as this command's reply.
+                    Global.f.readserialdata = "";
+                    SendByte.WriteWithoutNewLine(EncodedStrings.Get(35724) + volume);
+                    bool flag = true;
+                    int num = 0;
+                    string text = "";
+                    while (flag)
+                    {
+                        // Polls up to 500 times at 10 ms, so the reply is awaited for roughly five
+                        // seconds at most.
+                        if (num >= 500)
+                        {
+                            break;
+                        }
+                        try
+                        {
+                            // readserialdata is filled elsewhere as data arrives; it is copied
+                            // locally so each check sees one value.
+                            string readserialdata = Global.f.readserialdata;
+                            if (!string.IsNullOrWhiteSpace(readserialdata))
+                            {
+                                text = readserialdata;
+                                // Only a reply containing the expected marker ends the wait; any
+                                // other non-empty data keeps polling.
+                                if (readserialdata.ToLower().ToString().Trim().Contains(EncodedStrings.Get(35750)))
+                                {
+                                    string pattern = EncodedStrings.Get(35774);
+                                    Match match = Regex.Match(text.ToLower().Trim(), pattern);
+                                    if (match.Success)
+                                    {
+                                        return match.Value.ToString();
+                                    }
+                                    // A recognised reply the pattern cannot parse is reported the
+                                    // same way as a timeout, echoing the requested volume.
+                                    return EncodedStrings.Get(35814) + volume;
+                                }
+                            }
+                        }
+                        catch (ObjectDisposedException)
+                        {
+                        }
+                        catch
+                        {
+                        }
+                        Thread.Sleep(10);
+                        num++;
+                    }
+                    return EncodedStrings.Get(35814) + volume;
+                }
+                catch
+                {
+                    // Any failure outside the polling loop, including one from sending, returns
+                    // this fixed result instead of throwing.
+                    return EncodedStrings.Get(35846);
+                }
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public string GetVolume()
+        {
+            // Same lock, buffer reset and five-second polling as SetVolume; the two must use the
+            // same protocol rules.
+            lock (Global.f.lockscreen)
+            {
+                try
+                {
+                    this.Open(true);
+                    Global.f.readserialdata = "";
+                    SendByte.WriteWithoutNewLine(EncodedStrings.Get(35860));
+                    bool flag = true;
+                    int num = 0;
+                    string text = "";
+                    while (flag)
+                    {
+                        if (num >= 500)
+                        {
+                            break;
+                        }
+                        try
+                        {
+                            string readserialdata = Global.f.readserialdata;
+                            if (!string.IsNullOrWhiteSpace(readserialdata))
+                            {
+                                text = readserialdata;
+                                if (readserialdata.ToLower().ToString().Trim().Contains(EncodedStrings.Get(34038)))
+                                {
+                                    string pattern = EncodedStrings.Get(35882);
+                                    Match match = Regex.Match(text.ToString().ToLower().Trim(), pattern);
+                                    if (match.Success)
+                                    {
+                                        return match.Value.ToString();
+                                    }
+                                    // -1 signals that no volume could be read, whether the reply
+                                    // did not match or none arrived.
+                                    return EncodedStrings.Get(34070) + (-1).ToString();
+                                }
+                            }
+                        }
+                        catch (ObjectDisposedException)
+                        {
+                        }
+                        catch
+                        {
+                        }
+                        Thread.Sleep(10);
+                        num++;
+                    }
+                    return EncodedStrings.Get(34070) + (-1).ToString();
+                }
+                catch
+                {
+                    return EncodedStrings.Get(35846);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,213 @@
+using System;
+using System.IO.Ports;
+using System.Threading;
+
+namespace QrDisplayFree
+{
+    public class SendByte
+    {
+        public static DateTime lastSend;
+        public static readonly object _lock = new object();
+        public static object readlock = new object();
+        public static bool ll;
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public static void Write(byte[] byteArrya)
+        {
+            try
+            {
+                lock (_lock)
+                {
+                    ll = true;
+                    if (Global.f.serialType != 1)
+                    {
+                        for (int i = 0; i < byteArrya.Length; i++)
+                        {
+                            Class.MySerial.comSerial.WriteByte(byteArrya[i]);
+                        }
+                    }
+                    else
+                    {
+                        MySerialCore.comSerial.Write(byteArrya, 0, byteArrya.Length);
+                    }
+                }
+            }
+            catch (ThreadAbortException)
+            {
+            }
+            catch (Exception ex)
+            {
+
+            }
+            lastSend = System.DateTime.Now;
+            ll = false;
+        }
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public static void WriteWithChunk(byte[] byteArrya)
+        {
+            try
+            {
+                lock (_lock)
+                {
+                    ll = true;
+                    if (Global.f.serialType != 1)
+                    {
+                        for (int offset = 0; offset < byteArrya.Length; offset += Global.f.chunkSize)
+                        {
+                            int size = Math.Min(Global.f.chunkSize, byteArrya.Length - offset);
+                            Class.MySerial.comSerial.Write(byteArrya, offset, size);
+                            if (Global.f.delayinmillisecond > 0)
+                            {
+                                Thread.Sleep(Global.f.delayinmillisecond);
+                            }
+                        }
+                    }
+                    else
+                    {
+                        for (int offset = 0; offset < byteArrya.Length; offset += Global.f.chunkSize)
+                        {
+                            int size = Math.Min(Global.f.chunkSize, byteArrya.Length - offset);
+                            MySerialCore.comSerial.Write(byteArrya, offset, size);
+                            if (Global.f.delayinmillisecond > 0)
+                            {
+                                Thread.Sleep(Global.f.delayinmillisecond);
+                            }                            
+                        }
+                    }
+                }
+            }
+            catch (ThreadAbortException)
+            {
+            }
+            catch (Exception ex)
+            {
+
+            }
+            lastSend = System.DateTime.Now;
+            ll = false;
+        }
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public static void Write(string value)
+        {
+            try
+            {
+                lock (_lock)
+                {
+                    ll = true;
+                    if (Global.f.serialType != 1)
+                    {
+                        Class.MySerial.comSerial.WriteLine(value);
+                    }
+                    else
+                    {
+                        MySerialCore.comSerial.WriteLine(value);
+                    }
+                }
+            }
+            catch (ThreadAbortException)
+            {
+            }
+            catch (Exception ex)
+            {
+                
+            }
+            lastSend = System.DateTime.Now;
+            ll = false;
+        }
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public static void WriteWithoutNewLine(string value)
+        {
+            try
+            {
+                lock (_lock)
+                {
+                    ll = true;
+                    if (Global.f.serialType != 1)
+                    {
+                        Class.MySerial.comSerial.Write(value);
+                    }
+                    else
+                    {
+                        MySerialCore.comSerial.Write(value);
+                    }
+                }
+            }
+            catch (ThreadAbortException)
+            {
+            }
+            catch (Exception ex)
+            {
+
+            }
+            lastSend = System.DateTime.Now;
+            ll = false;
+        }
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public static string read()
+        {
+            try
+            {
+                lock (readlock)
+                {
+                    ll = true;
+                    string str = "";
+                    if (Global.f.serialType != 1)
+                    {
+                        str = Class.MySerial.comSerial.ReadLine();
+                    }
+                    else
+                    {
+                        str = MySerialCore.comSerial.ReadLine();
+                    }
+                    ll = false;
+                    return str;
+                }
+            }
+            catch (ObjectDisposedException)
+            {
+                ll = false;
+                return "";
+            }
+            catch (ThreadAbortException)
+            {
+                ll = false;
+                return "";
+            }
+            catch 
+            {
+                ll = false;
+                return "";
+            }
+        }
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public static string readAll()
+        {
+            try
+            {
+                lock (readlock)
+                {
+                    ll = true;
+                    string str = "";
+                    if (Global.f.serialType != 1)
+                    {
+                        str = Class.MySerial.comSerial.ReadExisting();
+                    }
+                    else
+                    {
+                        str = MySerialCore.comSerial.ReadExisting();
+                    }
+                    ll = false;
+                    return str;
+                }
+            }
+            catch (ObjectDisposedException)
+            {
+                ll = false;
+                return "";
+            }
+            catch (ThreadAbortException)
+            {
+                ll = false;
+                return "";
+            }
+            catch
+            {
+                ll = false;
+                return "";
+            }
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+using System.Net;
+
+namespace QrDisplayFree
+{
+    public class WebClientWithAwesomeTimeouts : WebClient
+    {
+        public int Timeout { [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get; [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] set; }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] protected override WebRequest GetWebRequest(Uri address)
+        {
+            try
+            {
+                var request = base.GetWebRequest(address);
+                request.Timeout = Timeout;
+                return request;
+            }
+            catch (Exception ex)
+            {
+                var request = base.GetWebRequest(address);
+                request.Timeout = Timeout;
+                return request;
+            }
+        }
+    }
+}
