@@ -4,7 +4,6 @@ using System.Text;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using uPLibrary.Networking.M2Mqtt;
-using uPLibrary.Networking.M2Mqtt.Messages;
 using System.Windows.Forms;
 using RJCP.IO.Ports;
 using RestSharp;
@@ -36,6 +35,23 @@ namespace QrDisplayFree
             {
                 string @string = File.ReadAllText(Application.StartupPath + "//androidapi.txt");
                 androidApi = @string;
+            }
+            catch (Exception ex)
+            {
+            }
+        }
+
+        public string paramsstr;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Readparamsstr()
+        {
+            try
+            {
+                // The query template appended to androidApi, with {ORDERID}, {TIMESTAMP} and
+                // {BANKRRN} filled in by the screens.
+                string @string = File.ReadAllText(Application.StartupPath + "//paramsstr.txt");
+                paramsstr = @string;
             }
             catch (Exception ex)
             {
@@ -107,6 +123,24 @@ namespace QrDisplayFree
             {
                 string @string = File.ReadAllText(Application.StartupPath + "//pending.txt");
                 pendinggrammar = @string;
+            }
+            catch (Exception ex)
+            {
+            }
+
+            try
+            {
+                string @string = File.ReadAllText(Application.StartupPath + "//block.txt");
+                BlockGrammar = @string;
+            }
+            catch (Exception ex)
+            {
+            }
+
+            try
+            {
+                string @string = File.ReadAllText(Application.StartupPath + "//used.txt");
+                UsedGrammar = @string;
             }
             catch (Exception ex)
             {

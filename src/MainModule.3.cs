@@ -8,7 +8,6 @@ using System.Text.RegularExpressions;
 using Microsoft.VisualBasic;
 using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
-using addsetting;
 using Microsoft.Win32;
 using RestSharp;
 
@@ -16,10 +15,8 @@ using System.Dynamic;
 
 
 using System.Security.Cryptography;
-using VBDataBase;
 using System.Runtime.CompilerServices;
 using uPLibrary.Networking.M2Mqtt;
-using uPLibrary.Networking.M2Mqtt.Messages;
 
 namespace QrDisplayFree
 {
@@ -38,16 +35,16 @@ namespace QrDisplayFree
             dynamic jobj = "";
             System.Text.RegularExpressions.Match vMatchQrCode = null;
 
-            // With a null or empty SuccessGrammar nothing is matched, and the caller gets back an
+            // With a null or empty successgrammar nothing is matched, and the caller gets back an
             // empty string instead of "Fail".
-            if (string.IsNullOrEmpty(SuccessGrammar) == false)
+            if (string.IsNullOrEmpty(successgrammar) == false)
             {
                 // Patterns are split on "|", so a single pattern can never hold a regex
                 // alternation. The bracket tokens below are the only way to write other reserved
                 // characters.
-                if (SuccessGrammar.Contains("|") ==  true) //"|"
+                if (successgrammar.Contains("|") ==  true) //"|"
                 {
-                    string[] arrSuccessGrammars = SuccessGrammar.Split('|');
+                    string[] arrSuccessGrammars = successgrammar.Split('|');
 
                     for (int i = 0; i <= arrSuccessGrammars.Length - 1; i++)
                     {
@@ -136,7 +133,7 @@ namespace QrDisplayFree
                 {
 
                     // 因為不管是文法還是條碼都不會有"|"所以有固定的用法的時候將固定用法替換掉
-                    string tmpGrammar = SuccessGrammar
+                    string tmpGrammar = successgrammar
                         .Replace(@"\\", @"\")
                         .Replace(@"\""", @"""")
                         .Replace(@"\/", @"/")

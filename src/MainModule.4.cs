@@ -21,15 +21,15 @@ namespace QrDisplayFree
             Match objMatch = null;
             string[] strlist = null;
 
-            if (!string.IsNullOrEmpty(FailGrammar))
+            if (!string.IsNullOrEmpty(failgrammar))
             {
                 //如果包含多个规则，多个规则之间的符号为 | 。
 
-                if (FailGrammar.Contains('|'))
+                if (failgrammar.Contains('|'))
                 {
                     // A bar is always taken as a rule separator, so a rule cannot contain a
                     // literal bar or a regex alternation.
-                    strlist = FailGrammar.Split('|');
+                    strlist = failgrammar.Split('|');
 
                     int xx = 0;
                     for (xx = 0; xx <= strlist.Length - 1; xx++)
@@ -91,7 +91,7 @@ namespace QrDisplayFree
                 }
                 else
                 {
-                    string cstrGrammar = FailGrammar.Replace("\r\n", "").Replace("\r", "").Replace("\n", "").Trim().Replace(" ", "").Replace("【MyTextMsg】", "(?<TextMsg>.*)").Replace("【MyTrackOutNo】", "(?<TrackOutNo>.*)").Replace("【MyMobile】", "(?<MyMobile>.*)").Replace("【MyMaHao】", "(?<MyMaHao>.*)").Replace("【MyNumber】", "(?<MyNumber>.*)").Replace("【MyTrackNo】", "(?<MyTrackNo>.*)").Replace("【MyOrderNo】", "(?<MyOrderNo>.*)").Replace("【MyGoodsName】", "(?<MyGoodsName>.*)").Replace("【MyName】", "(?<MyName>.*)");
+                    string cstrGrammar = failgrammar.Replace("\r\n", "").Replace("\r", "").Replace("\n", "").Trim().Replace(" ", "").Replace("【MyTextMsg】", "(?<TextMsg>.*)").Replace("【MyTrackOutNo】", "(?<TrackOutNo>.*)").Replace("【MyMobile】", "(?<MyMobile>.*)").Replace("【MyMaHao】", "(?<MyMaHao>.*)").Replace("【MyNumber】", "(?<MyNumber>.*)").Replace("【MyTrackNo】", "(?<MyTrackNo>.*)").Replace("【MyOrderNo】", "(?<MyOrderNo>.*)").Replace("【MyGoodsName】", "(?<MyGoodsName>.*)").Replace("【MyName】", "(?<MyName>.*)");
                     grammarMsg = grammarMsg.Replace("\r\n", "").Replace("\r", "").Replace("\n", "").Trim().Replace(" ", "");
                     Regex regExpress = new Regex(cstrGrammar, RegexOptions.IgnoreCase);
 

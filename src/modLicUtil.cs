@@ -2,6 +2,17 @@ using System;
 
 namespace QrDisplayFree
 {
+    /// <summary>
+    /// Parameter types of the CreateProcessA import below; that import is never called.
+    /// </summary>
+    public struct STARTUPINFO
+    {
+    }
+
+    public struct PROCESS_INFORMATION
+    {
+    }
+
     public class modLicUtil
     {
         [System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "WaitForSingleObject")]

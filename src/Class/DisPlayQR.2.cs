@@ -20,11 +20,8 @@ using ZXing;
 using ZXing.Common;
 using ZXing.QrCode;
 using QrDisplayFree.Forms;
-using QrDisplayFree.ScreenTypes;
 using System.Web;
 using uPLibrary.Networking.M2Mqtt;
-using uPLibrary.Networking.M2Mqtt.Utility;
-using uPLibrary.Networking.M2Mqtt.Messages;
 using RJCP.IO.Ports;
 using RestSharp;
 namespace QrDisplayFree.Class
@@ -79,12 +76,12 @@ namespace QrDisplayFree.Class
                         // Transaction.qrString is the template for the payment string.
                         ReturnTxnID = Transaction.qrString.ToString();
                         // Each of these four patterns matches the key together with its value up
-                        // to the next '&' or the end, and the whole match is replaced by the given
-                        // text. A key that is absent from the template is left absent.
-                        ReturnTxnID = Regex.Replace(ReturnTxnID, @"pa=([^&]+)", Transaction.vpa, RegexOptions.IgnoreCase);
-                        ReturnTxnID = Regex.Replace(ReturnTxnID, @"pn=([^&]+)", Transaction.vpn, RegexOptions.IgnoreCase);
-                        ReturnTxnID = Regex.Replace(ReturnTxnID, @"am=([^&]+)", amount, RegexOptions.IgnoreCase);
-                        ReturnTxnID = Regex.Replace(ReturnTxnID, @"tr=([^&]+)", orderid, RegexOptions.IgnoreCase);
+                        // to the next '&' or the end, and the match is replaced by the key with
+                        // the given value. A key that is absent from the template is left absent.
+                        ReturnTxnID = Regex.Replace(ReturnTxnID, @"pa=([^&]+)", "pa=" + Transaction.vpa, RegexOptions.IgnoreCase);
+                        ReturnTxnID = Regex.Replace(ReturnTxnID, @"pn=([^&]+)", "pn=" + Transaction.vpn, RegexOptions.IgnoreCase);
+                        ReturnTxnID = Regex.Replace(ReturnTxnID, @"am=([^&]+)", "am=" + amount, RegexOptions.IgnoreCase);
+                        ReturnTxnID = Regex.Replace(ReturnTxnID, @"tr=([^&]+)", "tr=" + orderid, RegexOptions.IgnoreCase);
 
 
                         #region for .net applications

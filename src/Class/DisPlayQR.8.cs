@@ -8,5 +8,11 @@ namespace QrDisplayFree.Class
 {
     public partial class DisPlayQR
     {
+        /// <summary>
+        /// Display types compared in ShowFail, and the console type that selects PSYC1 timing.
+        /// </summary>
+        private const string callconsoleprefix = "callconsole";
+        private const string rae1prefix = "rae1";
+        private const string PSYC1prefix = "PSYC1";
     }
 }

@@ -14,7 +14,7 @@ namespace QrDisplayFree.Class
     /// serial wrapper serialType selects, validates port and payment fields, and sets or reads the
     /// volume.
     /// </summary>
-    public class DisPlayQR
+    public partial class DisPlayQR
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
         public byte[] ToBmp16(Bitmap filename)

@@ -86,7 +86,7 @@ namespace QrDisplayFree.Forms
                         // The second argument false overwrites an existing file instead of
                         // appending to it.
                         StreamWriter wr = new StreamWriter(path, false);
-                        for (int i = 1; i < dataGridView1.Columns.Count; i++)
+                        for (int i = 0; i < dataGridView1.Columns.Count; i++)
                         {
                             // Tabs are removed from header text because a tab is the column
                             // separator in this file.
