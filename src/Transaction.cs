@@ -186,9 +186,16 @@ namespace QrDisplayFree
         // open.
         private void SerialTimer_Tick(object sender, EventArgs e)
         {
-            if ((Global.f.serialType != 1 ? MySerial.comSerial?.IsOpen : MySerialCore.comSerial?.IsOpen) == true)
+            try
             {
-                Global.f.readserialdata += SendByte.readAll();
+                // Mono's read waits for data, so it runs only when bytes are waiting.
+                if (Global.f.serialType != 1 ? MySerial.comSerial.IsOpen : MySerialCore.comSerial.IsOpen && MySerialCore.comSerial.BytesToRead > 0)
+                {
+                    Global.f.readserialdata += SendByte.readAll();
+                }
+            }
+            catch
+            {
             }
         }
     }

@@ -313,11 +313,10 @@ namespace QrDisplayFree.Class
                                                         {
                                                             using (MemoryStream memoryStream4 = new MemoryStream())
                                                             {
-                                                                // This shrink loop selects the PNG codec while still
-                                                                // passing a JPEG quality parameter, so the bytes
-                                                                // written here are PNG rather than JPEG.
+                                                                // Each pass writes JPEG at a lower quality until the
+                                                                // bytes fit the size limit.
                                                                 ImageCodecInfo encoder2 = (from _ in ImageCodecInfo.GetImageDecoders()
-                                                                                           where _.FormatID == ImageFormat.Png.Guid
+                                                                                           where _.FormatID == ImageFormat.Jpeg.Guid
                                                                                            select _).FirstOrDefault<ImageCodecInfo>();
                                                                 EncoderParameters encoderParameters2 = new EncoderParameters(1);
                                                                 encoderParameters2.Param[0] = new EncoderParameter(Encoder.Quality, (long)num4);

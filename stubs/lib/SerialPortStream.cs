@@ -70,6 +70,7 @@ namespace RJCP.IO.Ports
         public void WriteByte(byte value) => port.Write(new[] { value }, 0, 1);
         public void WriteLine(string text) => port.WriteLine(text);
         public string ReadLine() => port.ReadLine();
-        public string ReadExisting() => port.ReadExisting();
+        // Returns at once with what has arrived, empty when nothing has.
+        public string ReadExisting() => port.BytesToRead > 0 ? port.ReadExisting() : "";
     }
 }
