@@ -2,7 +2,11 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
-using System.Net;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
+using QrDisplayFree.Forms;
 using System.Threading;
 using System.Threading.Tasks;
 using QrDisplayFree.Class;
@@ -62,50 +66,98 @@ namespace QrDisplayFree.Tests
         public void FailCallsTheAndroidApiWithTheFilledTemplate()
         {
             MainModule f = Ui.Use("androidapi");
-            int port = Ui.FreePort();
-            HttpListener listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            listener.Start();
-            Task<string> query = Task.Run(() =>
-            {
-                HttpListenerContext context = listener.GetContext();
-                context.Response.Close();
-                return context.Request.Url.Query;
-            });
-            f.androidApi = "http://127.0.0.1:" + port + "/fail?";
+            var requests = Ui.HttpDisplay("OK", out string url);
+            f.androidApi = url + "fail?";
             f.paramsstr = "order={orderid}&rrn={BANKRRN}";
             new DisPlayQR().ShowFail("7", " ORD4 ", "", "", "", "RRN4", false);
-            Assert.True(query.Wait(10000));
-            Assert.Equal("?order=ORD4&rrn=RRN4", query.Result);
-            listener.Stop();
+            Assert.True(requests.TryTake(out string request, 10000));
+            Assert.Equal("/fail?order=ORD4&rrn=RRN4", request);
         }
 
         [Fact]
         public void AdsSendTheirCommandsOverTheSerialPort()
         {
-            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            Process socat = Process.Start("socat", $"pty,raw,echo=0,link={dir}/app pty,raw,echo=0,link={dir}/dev");
-            try
+            Ui.Use("serial");
+            using (var pair = new Ui.SerialPair())
             {
-                for (int i = 0; i < 50 && !File.Exists(dir + "/dev"); i++) Thread.Sleep(100);
-                using (SerialPort device = new SerialPort(dir + "/dev", 115200))
+                DisPlayQR display = new DisPlayQR();
+                display.StartAd();
+                display.StopAd();
+                string sent = Class.Data.d101 + Class.Data.d20;
+                Assert.Equal(sent, Encoding.ASCII.GetString(pair.Read(sent.Length)));
+            }
+        }
+
+        [Fact]
+        public void SerialQrIsSentAfterTheDisplayAnswersItsHeader()
+        {
+            Ui.Use("serial").usbdisplaysenddelaytimeafterconnect = 0;
+            using (var pair = new Ui.SerialPair())
+            {
+                Task<byte[]> display = Task.Run(() =>
                 {
-                    device.Open();
-                    Ui.Use("serial").serialType = 1;
-                    Transaction.ApplyPort(dir + "/app", "115200");
-                    DisPlayQR display = new DisPlayQR();
-                    display.StartAd();
-                    display.StopAd();
-                    Thread.Sleep(500);
-                    Assert.Equal(Class.Data.d101 + Class.Data.d20, device.ReadExisting());
-                    MySerialCore.comSerial.Close();
-                }
+                    string header = pair.Device.ReadTo("<###>");
+                    pair.Device.Write("#####");
+                    byte[] image = pair.Read(int.Parse(header.Substring(header.IndexOf("<@>") + 3)));
+                    pair.Device.Write("$$$$$");
+                    return image;
+                });
+                new DisPlayQR().GenerateTransaction("9", "ORD5", "", "", "", false);
+                Assert.True(display.Wait(15000));
+                Assert.Equal(new byte[] { 0xFF, 0xD8 }, display.Result.Take(2));
             }
-            finally
+        }
+
+        [Fact]
+        public void ConsoleTypesHandTheFrameToTheConsoleSender()
+        {
+            Ui.Use("012");
+            using (var pair = new Ui.SerialPair())
             {
-                socat.Kill();
+                new DisPlayQR().GenerateTransaction("9", "ORD6", "", "", "", false);
+                byte[] frame = File.ReadAllBytes(Path.Combine(Application.StartupPath, "QR_Output.bin"));
+                Assert.Equal(frame, pair.Read(frame.Length));
             }
+        }
+
+        [Fact]
+        public void VolumeFormReadsAndSetsTheLevelOnTheHttpDisplay()
+        {
+            MainModule f = Ui.Use("WIFI_DISPLAY_TYPE_A");
+            var requests = Ui.HttpDisplay("7", out string url);
+            f.wifijpgApi1 = url;
+            f.playaudio = true;
+            int level = Ui.OnUi(() =>
+            {
+                ShowVolumeControl.Show(true);
+                VolumeControl form = Application.OpenForms.OfType<VolumeControl>().Single();
+                typeof(VolumeControl).GetMethod("button1_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+                form.Close();
+                return ((TrackBar)typeof(VolumeControl).GetField("trackBar1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Value;
+            });
+            Assert.Equal(8, level);
+            Assert.Equal(new[] { "/VOLUME_GET_PATH", "/VOLUME_SET_PATH8" }, requests.Take(2));
+        }
+
+        [Fact]
+        public void DisplaySetupSavesTheTypeAndAppliesThePort()
+        {
+            Ui.Use("none").serialType = 1;
+            Ui.OnUi(() =>
+            {
+                using (SetDisplay form = new SetDisplay())
+                {
+                    foreach (var (field, value) in new[] { ("displayType", "mqtt"), ("portName", "/dev/ttyQR9"), ("baudRate", "9600") })
+                    {
+                        ((ComboBox)typeof(SetDisplay).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Text = value;
+                    }
+                    typeof(SetDisplay).GetMethod("Save_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+                }
+                return 0;
+            });
+            Assert.Equal("mqtt", Global.f.displayType);
+            Assert.Equal("/dev/ttyQR9", MySerialCore.portName);
+            Assert.Equal(9600, MySerialCore.baudRate);
         }
     }
 }

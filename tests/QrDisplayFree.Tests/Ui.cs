@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO.Ports;
+using System.Threading.Tasks;
 using System.IO;
 using System.Drawing;
 using System.Net;
@@ -23,7 +27,7 @@ namespace QrDisplayFree.Tests
             ManualResetEvent ready = new ManualResetEvent(false);
             Thread thread = new Thread(() =>
             {
-                IntPtr handle = Global.mainform.Handle;
+                Global.mainform.Show();
                 ready.Set();
                 Application.Run();
             }) { IsBackground = true };
@@ -70,6 +74,70 @@ namespace QrDisplayFree.Tests
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             return port;
+        }
+
+        /// <summary>
+        /// An HTTP display on a free local port that answers every request with reply and keeps
+        /// each path and query it was asked for.
+        /// </summary>
+        public static BlockingCollection<string> HttpDisplay(string reply, out string url)
+        {
+            url = "http://127.0.0.1:" + FreePort() + "/";
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            BlockingCollection<string> requests = new BlockingCollection<string>();
+            Task.Run(() =>
+            {
+                while (true)
+                {
+                    HttpListenerContext context = listener.GetContext();
+                    byte[] body = Encoding.UTF8.GetBytes(reply);
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                    requests.Add(context.Request.Url.PathAndQuery);
+                }
+            });
+            return requests;
+        }
+
+        /// <summary>
+        /// Two linked pseudo-terminals: the program's port is set to one end, the test reads and
+        /// answers on the other.
+        /// </summary>
+        public sealed class SerialPair : IDisposable
+        {
+            private readonly Process socat;
+            public readonly SerialPort Device;
+
+            public SerialPair()
+            {
+                string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(dir);
+                socat = Process.Start("socat", $"pty,raw,echo=0,link={dir}/app pty,raw,echo=0,link={dir}/dev");
+                for (int i = 0; i < 50 && !File.Exists(dir + "/dev"); i++) Thread.Sleep(100);
+                Device = new SerialPort(dir + "/dev", 115200) { ReadTimeout = 10000 };
+                Device.Open();
+                Global.f.serialType = 1;
+                Transaction.ApplyPort(dir + "/app", "115200");
+            }
+
+            public byte[] Read(int count)
+            {
+                byte[] data = new byte[count];
+                for (int read = 0; read < count;)
+                {
+                    read += Device.Read(data, read, count - read);
+                }
+                return data;
+            }
+
+            public void Dispose()
+            {
+                MySerialCore.comSerial.Close();
+                Device.Close();
+                socat.Kill();
+            }
         }
 
         /// <summary>
