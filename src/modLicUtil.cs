@@ -32,9 +32,9 @@ namespace QrDisplayFree
             var loopTo = (short)(256 - 1);
             for (short i = 0; i <= loopTo; i++)
             {
-                // Record length is 1, so each call reads one byte; a file shorter than 256 bytes
+                // Record length is 1, so each call reads the next byte; a file shorter than 256 bytes
                 // fails here before anything is written.
-                Microsoft.VisualBasic.FileSystem.FileGet(1, ref s1[i], 1);
+                Microsoft.VisualBasic.FileSystem.FileGet(1, ref s1[i]);
             }
             // Rewinds so the write pass overwrites the bytes just read.
             Microsoft.VisualBasic.FileSystem.Seek(1, 1);
@@ -43,7 +43,7 @@ namespace QrDisplayFree
             {
                 // Writes byte 255 first and byte 0 last, reversing the block; running it twice
                 // restores the file.
-                Microsoft.VisualBasic.FileSystem.FilePut(1, s1[255 - i], 1);
+                Microsoft.VisualBasic.FileSystem.FilePut(1, s1[255 - i]);
             }
             Microsoft.VisualBasic.FileSystem.FileClose(new int[] { 1 });
             return null;
