@@ -43,8 +43,8 @@ namespace QrDisplayFree
                 new Label { Text = "Bank RRN", Location = new Point(10, 43), AutoSize = true } });
             AddButton("QR", 0, () =>
             {
-                orderid = GetOrderId.getOrderID();
-                Run(() => new DisPlayQR().GenerateTransaction(amountBox.Text, orderid, "", "", "", true));
+                string amount = amountBox.Text, id = orderid = GetOrderId.getOrderID();
+                Run(() => new DisPlayQR().GenerateTransaction(amount, id, "", "", "", true));
             });
             AddButton("Success", 1, () => ShowResult("Success", (d, a, o, r) => d.ShowSuccess(a, o, "", "", "", r, true)));
             AddButton("Fail", 2, () => ShowResult("Fail", (d, a, o, r) => d.ShowFail(a, o, "", "", "", r, true)));
@@ -151,13 +151,14 @@ namespace QrDisplayFree
         /// </summary>
         public static string ReadSetting(string file, string defaultValue)
         {
+            string path = Application.StartupPath + "//" + file;
             try
             {
-                if (File.Exists(Application.StartupPath + "//" + file))
+                if (File.Exists(path))
                 {
-                    return File.ReadAllText(Application.StartupPath + "//" + file).Trim();
+                    return File.ReadAllText(path).Trim();
                 }
-                File.WriteAllText(Application.StartupPath + "//" + file, defaultValue);
+                File.WriteAllText(path, defaultValue);
             }
             catch
             {
