@@ -536,28 +536,30 @@ namespace QrDisplayFree.Class
                                         #region url
                                         // Query text appended directly to androidApi, so the
                                         // configured URL must end where a query can follow.
-                                        string url1 = @"method=p2pqrPay";
-                                        url1 = Regex.Replace(url1, @"method=([^&]+)", "", RegexOptions.IgnoreCase);
-                                        url1 = Regex.Replace(url1, @"qr=([^&]+)", HttpUtility.UrlEncode(ReturnTxnID.Trim()), RegexOptions.IgnoreCase);
-                                        url1 = Regex.Replace(url1, @"amount=([^&]+)", amt.Trim(), RegexOptions.IgnoreCase);
+                                        // Each key=value of the template is replaced by the key
+                                        // with its value, as in the payment string.
+                                        string url1 = @"method=p2pqrPay&qr=0&amount=0&merchantName=0&txnNote=0";
+                                        url1 = Regex.Replace(url1, @"method=([^&]+)", "method=p2pqrPay", RegexOptions.IgnoreCase);
+                                        url1 = Regex.Replace(url1, @"qr=([^&]+)", "qr=" + HttpUtility.UrlEncode(ReturnTxnID.Trim()), RegexOptions.IgnoreCase);
+                                        url1 = Regex.Replace(url1, @"amount=([^&]+)", "amount=" + amt.Trim(), RegexOptions.IgnoreCase);
                                         try
                                         {
                                             // A null company or shop name makes Trim throw. The
                                             // catch then applies the same pattern with an empty
                                             // replacement.
-                                            url1 = Regex.Replace(url1, @"merchantName=([^&]+)", Global.f.companyName.Trim(), RegexOptions.IgnoreCase);
+                                            url1 = Regex.Replace(url1, @"merchantName=([^&]+)", "merchantName=" + Global.f.companyName.Trim(), RegexOptions.IgnoreCase);
                                         }
                                         catch
                                         {
-                                            url1 = Regex.Replace(url1, @"merchantName=([^&]+)", "", RegexOptions.IgnoreCase);
+                                            url1 = Regex.Replace(url1, @"merchantName=([^&]+)", "merchantName=", RegexOptions.IgnoreCase);
                                         }
                                         try
                                         {
-                                            url1 = Regex.Replace(url1, @"txnNote=([^&]+)", Global.f.shopName.Trim(), RegexOptions.IgnoreCase);
+                                            url1 = Regex.Replace(url1, @"txnNote=([^&]+)", "txnNote=" + Global.f.shopName.Trim(), RegexOptions.IgnoreCase);
                                         }
                                         catch
                                         {
-                                            url1 = Regex.Replace(url1, @"txnNote=([^&]+)", "", RegexOptions.IgnoreCase);
+                                            url1 = Regex.Replace(url1, @"txnNote=([^&]+)", "txnNote=", RegexOptions.IgnoreCase);
                                         }
                                         #endregion
 
@@ -859,8 +861,10 @@ namespace QrDisplayFree.Class
 
                                     // The background is scaled to 800x480, whatever its original
                                     // size.
-                                    imgfinal = Image.FromFile(checkTransaction);
-                                    imgfinal = new Bitmap(imgfinal, new Size(800, 480));
+                                    using (Image loaded = Image.FromFile(checkTransaction))
+                                    {
+                                        imgfinal = new Bitmap(loaded, new Size(800, 480));
+                                    }
 
 
                                     imgqror = bmp;
@@ -1069,9 +1073,11 @@ namespace QrDisplayFree.Class
                                         checkTransaction = Transaction.resource_folder + @"\screens\2\background2.png";
                                     }
 
-                                    imgfinal = Image.FromFile(checkTransaction);
-                                    // The portrait canvas is 480x800.
-                                    imgfinal = new Bitmap(imgfinal, new Size(480, 800));
+                                    using (Image loaded = Image.FromFile(checkTransaction))
+                                    {
+                                        // The portrait canvas is 480x800.
+                                        imgfinal = new Bitmap(loaded, new Size(480, 800));
+                                    }
 
 
                                     imgqror = bmptmp;
@@ -1255,8 +1261,10 @@ namespace QrDisplayFree.Class
                                             checkTransaction = Transaction.resource_folder + @"\screens\1\background1.png";
                                         }
 
-                                        imgfinal = Image.FromFile(checkTransaction);
-                                        imgfinal = new Bitmap(imgfinal, new Size(800, 480));
+                                        using (Image loaded = Image.FromFile(checkTransaction))
+                                        {
+                                            imgfinal = new Bitmap(loaded, new Size(800, 480));
+                                        }
 
 
                                         imgqror = bmp;
@@ -1424,8 +1432,10 @@ namespace QrDisplayFree.Class
                                             checkTransaction = Transaction.resource_folder + @"\screens\2\background2.png";
                                         }
 
-                                        imgfinal = Image.FromFile(checkTransaction);
-                                        imgfinal = new Bitmap(imgfinal, new Size(480, 800));
+                                        using (Image loaded = Image.FromFile(checkTransaction))
+                                        {
+                                            imgfinal = new Bitmap(loaded, new Size(480, 800));
+                                        }
 
 
                                         imgqror = bmptmp;
@@ -1662,6 +1672,7 @@ namespace QrDisplayFree.Class
                         if (graphic != null) graphic.Dispose();
                         if (imgqror != null) imgqror.Dispose();
                         if (imgbhim != null) imgbhim.Dispose();
+                        if (imgcurrency != null) imgcurrency.Dispose();
                     }
                     catch { }
                 }

@@ -497,7 +497,7 @@ namespace QrDisplayFree.Class
                                                                 // for HTTPS endpoints. .NET 4.5 does not enable TLS
                                                                 // 1.1 or 1.2 by default. The setting also affects
                                                                 // every later request in the process.
-                                                                ServicePointManager.SecurityProtocol = (SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12);
+                                                                ServicePointManager.SecurityProtocol = (SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12);
                                                             }
                                                             // Placeholders are substituted case-insensitively.
                                                             // Values are inserted without URL encoding, so an
@@ -611,8 +611,10 @@ namespace QrDisplayFree.Class
                                                         {
                                                             "{\"ref1\": \"",
                                                             orderid,
-                                                            "\",\"ref2\": \"\",\"ref3\": \"\",\"amount\": \"",
+                                                            "\",\"ref2\": \"",
                                                             bankrrn,
+                                                            "\",\"ref3\": \"\",\"amount\": \"",
+                                                            amount,
                                                             "\",\"amount_paid\": \"",
                                                             amount,
                                                             "\", \"paidtimestamp\": \"",
@@ -883,6 +885,7 @@ namespace QrDisplayFree.Class
                                     // "wifi" uploads landscape 800x480. The "wifijpg" case below
                                     // uses portrait 480x800.
                                     Bitmap resized = new Bitmap(bitmap3, new Size(800, 480));
+                                    bitmap3.Dispose();
                                     try
                                     {
                                         Global.mainform.pictureBox1.Invoke((MethodInvoker)delegate
@@ -1003,6 +1006,7 @@ namespace QrDisplayFree.Class
                                     }
                                     Bitmap bitmap4 = (Bitmap)Image.FromFile(text6);
                                     Bitmap resized = new Bitmap(bitmap4, new Size(480, 800));
+                                    bitmap4.Dispose();
                                     try
                                     {
                                         Global.mainform.pictureBox1.Invoke((MethodInvoker)delegate
@@ -1122,6 +1126,7 @@ namespace QrDisplayFree.Class
                                         }
                                         Bitmap bitmap5 = (Bitmap)Image.FromFile(text7);
                                         Bitmap resized = new Bitmap(bitmap5, new Size(800, 480));
+                                        bitmap5.Dispose();
                                         try
                                         {
                                             Global.mainform.pictureBox1.Invoke((MethodInvoker)delegate
@@ -1215,6 +1220,7 @@ namespace QrDisplayFree.Class
                                         }
                                         Bitmap bitmap6 = (Bitmap)Image.FromFile(text8);
                                         Bitmap resized = new Bitmap(bitmap6, new Size(480, 800));
+                                        bitmap6.Dispose();
                                         try
                                         {
                                             Global.mainform.pictureBox1.Invoke((MethodInvoker)delegate

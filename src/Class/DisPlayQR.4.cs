@@ -174,7 +174,7 @@ namespace QrDisplayFree.Class
                                     byte[] bytes;
                                     using (var ms = new MemoryStream())
                                     {
-                                        bitmap320x480.Save(ms, ImageFormat.Jpeg);
+                                        bitmaporginal.Save(ms, ImageFormat.Jpeg);
                                         bytes = ms.ToArray();
                                     }
 
@@ -200,7 +200,7 @@ namespace QrDisplayFree.Class
                                                     System.Drawing.Imaging.ImageCodecInfo jpegCodec = ImageCodecInfo.GetImageDecoders().FirstOrDefault(codec => codec.FormatID == ImageFormat.Jpeg.Guid);
                                                     System.Drawing.Imaging.EncoderParameters encoderParams = new System.Drawing.Imaging.EncoderParameters(1);
                                                     encoderParams.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)quality);
-                                                    bitmap320x480.Save(outStream, jpegCodec, encoderParams);
+                                                    bitmaporginal.Save(outStream, jpegCodec, encoderParams);
                                                     compressedImageBytes = outStream.ToArray();
                                                 }
 
@@ -257,7 +257,7 @@ namespace QrDisplayFree.Class
                                     byte[] bytes;
                                     using (var ms = new MemoryStream())
                                     {
-                                        bitmap320x480.Save(ms, ImageFormat.Jpeg);
+                                        bitmaporginal.Save(ms, ImageFormat.Jpeg);
                                         bytes = ms.ToArray();
                                     }
 
@@ -280,7 +280,7 @@ namespace QrDisplayFree.Class
                                                     System.Drawing.Imaging.ImageCodecInfo jpegCodec = ImageCodecInfo.GetImageDecoders().FirstOrDefault(codec => codec.FormatID == ImageFormat.Jpeg.Guid);
                                                     System.Drawing.Imaging.EncoderParameters encoderParams = new System.Drawing.Imaging.EncoderParameters(1);
                                                     encoderParams.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)quality);
-                                                    bitmap320x480.Save(outStream, jpegCodec, encoderParams);
+                                                    bitmaporginal.Save(outStream, jpegCodec, encoderParams);
                                                     compressedImageBytes = outStream.ToArray();
                                                 }
 
@@ -435,7 +435,7 @@ namespace QrDisplayFree.Class
                                                 // This sets the TLS protocols for the whole process,
                                                 // not just this request. It affects every later
                                                 // HTTPS call made through ServicePointManager.
-                                                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                                                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                                             }
                                             string urlparams = Global.f.paramsstr;
                                             // The placeholders are matched case-insensitively, so
@@ -513,7 +513,7 @@ namespace QrDisplayFree.Class
 
                                     // The JSON is built by concatenation. The amount here already
                                     // carries its "-" or currency prefix from the drawing step.
-                                    string topicmsg = @"{""type"":""paid"",""reference"":""" + orderid + @""",""transactionId"":""" + bankrrn + @""",""amount"":""" + amount + @""",""timestamp"":" + timeStamp + @"}";
+                                    string topicmsg = @"{""type"":""failed"",""reference"":""" + orderid + @""",""transactionId"":""" + bankrrn + @""",""amount"":""" + amount + @""",""timestamp"":" + timeStamp + @"}";
                                     Global.f.mqttClient.Publish(Global.f.mqtttopic, Encoding.UTF8.GetBytes(topicmsg));
 
 
@@ -744,6 +744,7 @@ namespace QrDisplayFree.Class
                                 Size newSize = new Size(800, 480);
                                 Bitmap bitmap480x800 = new Bitmap(image, newSize);
                                 Bitmap bitmaporginal = new Bitmap(image, newSize);
+                                image.Dispose();
 
 
 
@@ -855,6 +856,7 @@ namespace QrDisplayFree.Class
                                 Size newSize = new Size(480, 800);
                                 Bitmap bitmap480x800 = new Bitmap(image, newSize);
                                 Bitmap bitmaporginal = new Bitmap(image, newSize);
+                                image.Dispose();
 
                                 try { Global.mainform.pictureBox1.Invoke((Action)(() => Global.mainform.pictureBox1.Image = bitmap480x800)); } catch { }
 
@@ -964,6 +966,7 @@ namespace QrDisplayFree.Class
                                     Size newSize = new Size(800, 480);
                                     Bitmap bitmap480x800 = new Bitmap(image, newSize);
                                     Bitmap bitmaporginal = new Bitmap(image, newSize);
+                                    image.Dispose();
 
                                     try { Global.mainform.pictureBox1.Invoke((Action)(() => Global.mainform.pictureBox1.Image = bitmap480x800)); } catch { }
 
@@ -1044,6 +1047,7 @@ namespace QrDisplayFree.Class
                                     Size newSize = new Size(480, 800);
                                     Bitmap bitmap480x800 = new Bitmap(image, newSize);
                                     Bitmap bitmaporginal = new Bitmap(image, newSize);
+                                    image.Dispose();
 
                                     try { Global.mainform.pictureBox1.Invoke((Action)(() => Global.mainform.pictureBox1.Image = bitmap480x800)); } catch { }
 

@@ -126,32 +126,30 @@ namespace QrDisplayFree.Class
             {
                 if (Global.f.serialType == 1)
                 {
-                    // A missing field only returns false when showMsg is true; with showMsg false
-                    // the check falls through, and a null portName then throws into the catch
-                    // below, which still returns false.
+                    // Each missing field returns false; showMsg only decides whether it is shown.
                     if (MySerialCore.comSerial == null)
                     {
                         if (showMsg)
                         {
                             MessageBox.Show(EncodedStrings.Get(35386));
-                            return false;
                         }
+                        return false;
                     }
                     if (MySerialCore.portName == null)
                     {
                         if (showMsg)
                         {
                             MessageBox.Show(EncodedStrings.Get(35386));
-                            return false;
                         }
+                        return false;
                     }
                     if (MySerialCore.portName.Trim().ToLower() == "")
                     {
                         if (showMsg)
                         {
                             MessageBox.Show(EncodedStrings.Get(35386));
-                            return false;
                         }
+                        return false;
                     }
                 }
                 else
@@ -161,27 +159,27 @@ namespace QrDisplayFree.Class
                         if (showMsg)
                         {
                             MessageBox.Show(EncodedStrings.Get(35386));
-                            return false;
                         }
+                        return false;
                     }
                     if (MySerial.portName == null)
                     {
                         if (showMsg)
                         {
                             MessageBox.Show(EncodedStrings.Get(35386));
-                            return false;
                         }
+                        return false;
                     }
                     if (MySerial.portName.Trim().ToLower() == "")
                     {
                         if (showMsg)
                         {
                             MessageBox.Show(EncodedStrings.Get(35386));
-                            return false;
                         }
+                        return false;
                     }
                 }
-                // Reaching here means every check passed or was silenced by showMsg being false.
+                // Reaching here means every check passed.
                 return true;
             }
             catch (Exception ex)
@@ -223,55 +221,55 @@ namespace QrDisplayFree.Class
             }
             try
             {
-                // Like checkPort, each failed check returns false only when showMsg is true;
-                // otherwise null fields end in the catch and empty ones fall through to true.
+                // Like checkPort, each failed check returns false; showMsg only decides whether
+                // it is shown.
                 if (Transaction.vpa == null)
                 {
                     if (showMsg)
                     {
                         MessageBox.Show(EncodedStrings.Get(35490));
-                        return false;
                     }
+                    return false;
                 }
                 if (Transaction.vpa.Trim().ToLower() == "")
                 {
                     if (showMsg)
                     {
                         MessageBox.Show(EncodedStrings.Get(35490));
-                        return false;
                     }
+                    return false;
                 }
                 if (Transaction.qrString == null)
                 {
                     if (showMsg)
                     {
                         MessageBox.Show(EncodedStrings.Get(35538));
-                        return false;
                     }
+                    return false;
                 }
                 if (Transaction.qrString.Trim().ToLower() == "")
                 {
                     if (showMsg)
                     {
                         MessageBox.Show(EncodedStrings.Get(35538));
-                        return false;
                     }
+                    return false;
                 }
                 if (Transaction.vpn == null)
                 {
                     if (showMsg)
                     {
                         MessageBox.Show(EncodedStrings.Get(35596));
-                        return false;
                     }
+                    return false;
                 }
                 if (Transaction.vpn.Trim().ToLower() == "")
                 {
                     if (showMsg)
                     {
                         MessageBox.Show(EncodedStrings.Get(35596));
-                        return false;
                     }
+                    return false;
                 }
                 double num;
                 // The amount is only checked to be numeric; its parsed value is not used or
@@ -281,8 +279,8 @@ namespace QrDisplayFree.Class
                     if (showMsg)
                     {
                         MessageBox.Show(EncodedStrings.Get(35644));
-                        return false;
                     }
+                    return false;
                 }
                 return true;
             }
