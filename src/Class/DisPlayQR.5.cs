@@ -425,14 +425,15 @@ namespace QrDisplayFree.Class
                                                     // This changes ServicePointManager for the whole
                                                     // process, so every later HTTPS call here also uses
                                                     // these protocols.
-                                                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                                                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                                                 }
                                                 // These are the placeholders that get substituted
                                                 // into the query appended to the API base.
                                                 string pattern = "$image-b64$&$DateTime-dd/MM/yyyy$&$amount$&$bankrrn$";
                                                 pattern = Regex.Replace(pattern, Regex.Escape("$image-b64$"), orderid.Trim(), RegexOptions.IgnoreCase);
                                                 pattern = Regex.Replace(pattern, Regex.Escape("$DateTime-dd/MM/yyyy$"), DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss"), RegexOptions.IgnoreCase);
-                                                pattern = Regex.Replace(pattern, Regex.Escape("$amount$"), bankrrn.Trim(), RegexOptions.IgnoreCase);
+                                                pattern = Regex.Replace(pattern, Regex.Escape("$amount$"), amount.Trim(), RegexOptions.IgnoreCase);
+                                                pattern = Regex.Replace(pattern, Regex.Escape("$bankrrn$"), bankrrn.Trim(), RegexOptions.IgnoreCase);
                                                 // The filled pattern is appended directly to the
                                                 // base address, so the base must end where this
                                                 // query text can follow.
@@ -717,12 +718,13 @@ namespace QrDisplayFree.Class
                             {
                                 str = Transaction.resource_folder + @"image_files\defualt_size_320_480_wifi.jpg";
                             }
-                            // The chosen file stays locked, because this bitmap is never disposed.
+                            // The chosen file is released once the frame is copied from it.
                             Bitmap bitmap5 = (Bitmap) Image.FromFile(str);
                             // The "wifi" type uses a landscape 800x480 frame and the "Arduino" API
                             // address.
                             resized = new Bitmap(bitmap5, new Size(800, 480));
                             new Bitmap(bitmap5, new Size(800, 480));
+                            bitmap5.Dispose();
                             try
                             {
                                 Global.mainform.pictureBox1.Invoke((Action)delegate {
@@ -831,6 +833,7 @@ namespace QrDisplayFree.Class
                             // The "wifi_jpg" type uses a portrait 480x800 frame.
                             resized = new Bitmap(bitmap7, new Size(480, 800));
                             new Bitmap(bitmap7, new Size(480, 800));
+                            bitmap7.Dispose();
                             try
                             {
                                 Global.mainform.pictureBox1.Invoke((Action)delegate {
@@ -941,6 +944,7 @@ namespace QrDisplayFree.Class
                                 Bitmap bitmap9 = (Bitmap) Image.FromFile(str14);
                                 resized = new Bitmap(bitmap9, new Size(800, 480));
                                 new Bitmap(bitmap9, new Size(800, 480));
+                                bitmap9.Dispose();
                                 try
                                 {
                                     Global.mainform.pictureBox1.Invoke((Action)delegate {
@@ -1029,6 +1033,7 @@ namespace QrDisplayFree.Class
                                 Bitmap bitmap13 = (Bitmap) Image.FromFile(filename);
                                 resized = new Bitmap(bitmap13, new Size(480, 800));
                                 new Bitmap(bitmap13, new Size(480, 800));
+                                bitmap13.Dispose();
                                 try
                                 {
                                     Global.mainform.pictureBox1.Invoke((Action)delegate {

@@ -59,6 +59,7 @@ namespace QrDisplayFree.Class {
                             // conversions, so the bitmap shown in the picture box is not the one
                             // being converted.
                             Bitmap resized2 = new Bitmap(img, new Size(320, 480));
+                            img.Dispose();
 
                             try {
                                 QrDisplayFree.Global.mainform.pictureBox1.Invoke(new Action(() => {
@@ -302,25 +303,23 @@ namespace QrDisplayFree.Class {
                                             // ServicePointManager connection in the process, not
                                             // just this request.
                                             if (restUrl.ToString().ToLower().Contains("https"))
-                                                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3 | System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
+                                                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
 
                                             string Url = "{wlcm}";
                                             Url = System.Text.RegularExpressions.Regex.Replace(Url, @"\r\n?|\n", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
                                             try {
-                                                // The welcome text is put in as a regex replacement
-                                                // string, so a "$" in the text is read as a
-                                                // substitution token. If welcomeText is null, Trim
+                                                // The welcome text is URL-encoded before it is put in
+                                                // as the replacement, so no "$" is left to be read as
+                                                // a substitution token. If welcomeText is null, Trim
                                                 // throws and the placeholder is replaced with an
                                                 // empty string instead.
-                                                Url = System.Text.RegularExpressions.Regex.Replace(Url, @"{wlcm}", QrDisplayFree.Global.f.welcomeText.Trim(), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                                                Url = System.Text.RegularExpressions.Regex.Replace(Url, @"{wlcm}", Uri.EscapeDataString(QrDisplayFree.Global.f.welcomeText.Trim()), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                                             } catch {
                                                 Url = System.Text.RegularExpressions.Regex.Replace(Url, @"{wlcm}", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                                             }
 
-                                            // The text is concatenated unencoded into the URL, so
-                                            // spaces and reserved characters reach RestSharp as
-                                            // they are.
+                                            // The encoded text is appended to the base URL.
                                             RestSharp.RestClient cl = new RestSharp.RestClient(restUrl + Url);
                                             cl.Timeout = 30000;
                                             RestSharp.RestRequest re = new RestSharp.RestRequest(RestSharp.Method.GET);
@@ -376,9 +375,10 @@ namespace QrDisplayFree.Class {
                                     var time = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                                     var unixTimeStampInTicks = (DateTime.UtcNow - time).TotalSeconds;
 
-                                    // The payload is JSON put together by hand. For example, the
-                                    // welcome text Hello gives {"main": "Hello"}.
-                                    string payload = "{\"main\": \"" + QrDisplayFree.Global.f.welcomeText + "\"}";
+                                    // The payload is JSON put together by hand, with the text
+                                    // escaped. For example, the welcome text Hello gives
+                                    // {"main": "Hello"}.
+                                    string payload = "{\"main\": \"" + System.Web.HttpUtility.JavaScriptStringEncode(QrDisplayFree.Global.f.welcomeText) + "\"}";
 
                                     // Publish is called with no QoS or retain arguments, so the
                                     // M2Mqtt defaults apply. The welcome text is sent, not the
@@ -516,6 +516,7 @@ namespace QrDisplayFree.Class {
                             var resized = new Bitmap(img, new Size(240, 320));
 
                             Bitmap resized2 = new Bitmap(img, new Size(240, 320));
+                            img.Dispose();
 
                             try {
                                 QrDisplayFree.Global.mainform.pictureBox1.Invoke(new Action(() => {
@@ -564,6 +565,7 @@ namespace QrDisplayFree.Class {
                             // Android uses a fixed 800x480 landscape frame. The source is
                             // stretched to that size without keeping its aspect ratio.
                             Bitmap resized = new Bitmap(img2, new Size(800, 480));
+                            img2.Dispose();
                             byte[] compressedImageBytes = null;
 
                             try {
@@ -666,6 +668,7 @@ namespace QrDisplayFree.Class {
                             // welcome-bg2.jpg as the fallback, while android uses 800x480 with
                             // welcome-bg7.jpg.
                             Bitmap resized = new Bitmap(img2, new Size(480, 800));
+                            img2.Dispose();
                             byte[] compressedImageBytes = null;
 
                             try {
@@ -770,6 +773,7 @@ namespace QrDisplayFree.Class {
                                 Bitmap img2 = (Bitmap)Bitmap.FromFile(imgpath2);
 
                                 Bitmap resized = new Bitmap(img2, new Size(800, 480));
+                                img2.Dispose();
 
                                 try {
                                     QrDisplayFree.Global.mainform.pictureBox1.Invoke(new Action(() => {
@@ -845,6 +849,7 @@ namespace QrDisplayFree.Class {
                                 Bitmap img2 = (Bitmap)Bitmap.FromFile(imgpath2);
 
                                 Bitmap resized = new Bitmap(img2, new Size(480, 800));
+                                img2.Dispose();
 
                                 try {
                                     QrDisplayFree.Global.mainform.pictureBox1.Invoke(new Action(() => {
