@@ -187,10 +187,14 @@ namespace QrDisplayFree
                 byte[] arrBytes = Convert.FromBase64String(str);
                 MemoryStream objMemoryStream = new MemoryStream(arrBytes);
                 CryptoStream objCryptoStream = new CryptoStream(objMemoryStream, decryptor, CryptoStreamMode.Read);
-                // The buffer is sized from the ciphertext length plus one. Only the intBytesRead
-                // bytes are decoded back into text.
+                // The buffer is sized from the ciphertext length plus one. Reads repeat until the
+                // stream ends, and only the intBytesRead bytes are decoded back into text.
                 byte[] arrBuffer = new byte[arrBytes.Length + 1];
-                int intBytesRead = objCryptoStream.Read(arrBuffer, 0, arrBuffer.Length);
+                int intBytesRead = 0, intRead;
+                while ((intRead = objCryptoStream.Read(arrBuffer, intBytesRead, arrBuffer.Length - intBytesRead)) > 0)
+                {
+                    intBytesRead += intRead;
+                }
                 objMemoryStream.Close();
                 objCryptoStream.Close();
                 strReturn = enc.GetString(arrBuffer, 0, intBytesRead);

@@ -48,12 +48,11 @@ namespace QrDisplayFree
 
                     for (int i = 0; i <= arrSuccessGrammars.Length - 1; i++)
                     {
-                        // A blank entry, such as one after a trailing "|", resets the result to an
-                        // empty string. So the value returned reflects whichever entry was handled
-                        // last.
+                        // A blank entry, such as one after a trailing "|", is skipped, so the result
+                        // of the last rule tried stands.
                         if ((arrSuccessGrammars[i].ToString().Trim() == ""))
                         {
-                            jobj = "";
+                            continue;
                         }
                         else
                         {
@@ -80,9 +79,9 @@ namespace QrDisplayFree
 
                             // The scanned text gets the same unescaping and trimming as the
                             // pattern, but only the [space] token, so literal tokens typed into a
-                            // barcode become comparable. This assigns back to grammarMsg, so each
-                            // later pattern sees text that has already been unescaped once more.
-                            grammarMsg = grammarMsg
+                            // barcode become comparable. A separate variable keeps grammarMsg
+                            // unchanged, so each pattern sees the text unescaped once.
+                            string tmpgrammarMsg = grammarMsg
                                 .Replace(@"\\", @"\")
                                 .Replace(@"\""", @"""")
                                 .Replace(@"\/", @"/")
@@ -95,7 +94,7 @@ namespace QrDisplayFree
                             // example, "A[dot]B" becomes "A.B" and matches "AxB".
                             Regex re = new Regex(tmpGrammar, RegexOptions.IgnoreCase);
 
-                            vMatchQrCode = re.Match(grammarMsg);
+                            vMatchQrCode = re.Match(tmpgrammarMsg);
 
                             // Named groups QRCode, OrderNo, CustodyCode, CustomerShop and
                             // PickUpLocation are read by name. A name the pattern lacks gives an
@@ -153,7 +152,7 @@ namespace QrDisplayFree
                         .Replace(@"[LeftangleBracket]", "<")
                         .Replace(@"[RightangleBracket]", ">") ;
 
-                    // Here a separate variable keeps grammarMsg unchanged, unlike the loop above.
+                    // As in the loop above, a separate variable keeps grammarMsg unchanged.
                     string tmpgrammarMsg = grammarMsg
                         .Replace(@"\\", @"\")
                         .Replace(@"\""", @"""")

@@ -34,12 +34,11 @@ namespace QrDisplayFree
                     int xx = 0;
                     for (xx = 0; xx <= strlist.Length - 1; xx++)
                     {
-                        // A blank entry, such as the one after a trailing bar, is skipped. If it
-                        // is the last entry, an earlier failure notice is overwritten with an
-                        // empty string.
+                        // A blank entry, such as the one after a trailing bar, is skipped, so an
+                        // earlier failure notice stands.
                         if (strlist[xx].ToString().Trim() == "")
                         {
-                            result = "";
+                            continue;
                         }
                         else
                         {

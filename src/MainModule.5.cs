@@ -28,16 +28,16 @@ namespace QrDisplayFree
                     // array is divided in single regex
                     for (int x = 0; x <= myString.Length - 1; x++)
                     {   
-                        // A blank segment, such as from a trailing bar, clears the result but does
-                        // not stop the loop.
+                        // A blank segment, such as from a trailing bar, is skipped and leaves the
+                        // result as it was.
                         if (myString[x].ToString().Trim() == "")
                         {
-                            result = "";
+                            continue;
                         }
                         else
                         {
                             //trim new line ready regex
-                            string p = myString[x].Replace("~sp~", "[ ]").Replace("~n~", "").Replace("~r~", "").Trim().Replace("~t~", "[\t]").Replace("$RDF(", "(?<").Replace(")RDF$", ">(?<=$|[^\\)])).*?(?=(\\;|$))").Replace("(B)", "(.{1})").Replace("(TB)", "(\v)").Replace("(STB)", "(\x11)").Replace("(ETB)", "(\x12)").Replace("(ANYNUM)", "([+-]?[0-9]+)").Replace("(ANYNUMSPACE)", "([- 0-9]+)").Replace("(NUMLIST)", "((?<=^|DELIM)&&&&)");
+                            string p = myString[x].Replace("~sp~", "[ ]").Replace("~n~", "").Replace("~r~", "").Trim().Replace("~t~", "[\t]").Replace("$RDF(", "(?<").Replace(")RDF$", ">(?<=$|[^\\)]).*?)(?=(\\;|$))").Replace("(B)", "(.{1})").Replace("(TB)", "(\v)").Replace("(STB)", "(\x11)").Replace("(ETB)", "(\x12)").Replace("(ANYNUM)", "([+-]?[0-9]+)").Replace("(ANYNUMSPACE)", "([- 0-9]+)").Replace("(NUMLIST)", "((?<=^|DELIM)&&&&)");
 
                             // The message is rewritten again for every pattern, so each later
                             // pattern sees the already trimmed and replaced text.
@@ -90,7 +90,7 @@ namespace QrDisplayFree
                     // The same macro expansion as the multi-pattern path. $RDF(name)RDF$ becomes a
                     // named group that captures lazily up to the next semicolon or the end of the
                     // text.
-                    string sti = BlockGrammar.Replace("~sp~", "[ ]").Replace("~n~", "").Replace("~r~", "").Trim().Replace("~t~", "[\t]").Replace("$RDF(", "(?<").Replace(")RDF$", ">(?<=$|[^\\)])).*?(?=(\\;|$))").Replace("(B)", "(.{1})").Replace("(TB)", "(\v)").Replace("(STB)", "(\x11)").Replace("(ETB)", "(\x12)").Replace("(ANYNUM)", "([+-]?[0-9]+)").Replace("(ANYNUMSPACE)", "([- 0-9]+)").Replace("(NUMLIST)", "((?<=^|DELIM)&&&&)");
+                    string sti = BlockGrammar.Replace("~sp~", "[ ]").Replace("~n~", "").Replace("~r~", "").Trim().Replace("~t~", "[\t]").Replace("$RDF(", "(?<").Replace(")RDF$", ">(?<=$|[^\\)]).*?)(?=(\\;|$))").Replace("(B)", "(.{1})").Replace("(TB)", "(\v)").Replace("(STB)", "(\x11)").Replace("(ETB)", "(\x12)").Replace("(ANYNUM)", "([+-]?[0-9]+)").Replace("(ANYNUMSPACE)", "([- 0-9]+)").Replace("(NUMLIST)", "((?<=^|DELIM)&&&&)");
 
 
                     grammarMsg = grammarMsg.Replace("~sp~", "[ ]").Replace("~n~", "").Replace("~r~", "").Trim().Replace("~t~", "[\t]");

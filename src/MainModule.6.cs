@@ -32,11 +32,10 @@ namespace QrDisplayFree
                     for (int i = 0; i <= array.Length - 1; i++)
                     {
                         // A blank segment, such as one produced by a leading, trailing or doubled
-                        // '|', resets the result to empty text. A blank last segment therefore
-                        // makes the whole call return empty text even if earlier patterns failed.
+                        // '|', is skipped, so the result of the last pattern tried stands.
                         if (array[i].ToString().Trim() == "")
                         {
-                            result = "";
+                            continue;
                         }
                         else
                         {

@@ -28,6 +28,7 @@ namespace QrDisplayFree
                     {
                         MySerialCore.comSerial.Write(byteArrya, 0, byteArrya.Length);
                     }
+                    lastSend = System.DateTime.Now;
                 }
             }
             catch (ThreadAbortException)
@@ -35,9 +36,9 @@ namespace QrDisplayFree
             }
             catch (Exception ex)
             {
-
+                // The write failed, so lastSend keeps the time of the last write that went out.
+                Writer.Log(Environment.NewLine + DateTime.Now + Environment.NewLine + "SendByte: " + ex.Message);
             }
-            lastSend = System.DateTime.Now;
             ll = false;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public static void WriteWithChunk(byte[] byteArrya)
@@ -71,6 +72,7 @@ namespace QrDisplayFree
                             }                            
                         }
                     }
+                    lastSend = System.DateTime.Now;
                 }
             }
             catch (ThreadAbortException)
@@ -78,9 +80,8 @@ namespace QrDisplayFree
             }
             catch (Exception ex)
             {
-
+                Writer.Log(Environment.NewLine + DateTime.Now + Environment.NewLine + "SendByte: " + ex.Message);
             }
-            lastSend = System.DateTime.Now;
             ll = false;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public static void Write(string value)
@@ -98,6 +99,7 @@ namespace QrDisplayFree
                     {
                         MySerialCore.comSerial.WriteLine(value);
                     }
+                    lastSend = System.DateTime.Now;
                 }
             }
             catch (ThreadAbortException)
@@ -105,9 +107,8 @@ namespace QrDisplayFree
             }
             catch (Exception ex)
             {
-                
+                Writer.Log(Environment.NewLine + DateTime.Now + Environment.NewLine + "SendByte: " + ex.Message);
             }
-            lastSend = System.DateTime.Now;
             ll = false;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public static void WriteWithoutNewLine(string value)
@@ -125,6 +126,7 @@ namespace QrDisplayFree
                     {
                         MySerialCore.comSerial.Write(value);
                     }
+                    lastSend = System.DateTime.Now;
                 }
             }
             catch (ThreadAbortException)
@@ -132,9 +134,8 @@ namespace QrDisplayFree
             }
             catch (Exception ex)
             {
-
+                Writer.Log(Environment.NewLine + DateTime.Now + Environment.NewLine + "SendByte: " + ex.Message);
             }
-            lastSend = System.DateTime.Now;
             ll = false;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public static string read()

@@ -7,6 +7,6 @@ namespace QrDisplayFree
         /// characters outside the system code page may not survive.
         /// </summary>
         [System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "SetCurrentDirectoryA")]
-        public static extern long SetCurrentDirectory(string lpPathName);
+        public static extern bool SetCurrentDirectory(string lpPathName);
     }
 }
