@@ -147,7 +147,7 @@ namespace QrDisplayFree.Forms
                                         // inside it is read back as a single literal quote.
                                         value = string.Format("\"{0}\"", value);
                                         wr.Write(value);
-                                        if (k < dataGridView1.Columns.Count)
+                                        if (k < dataGridView1.Columns.Count - 1)
                                         {
                                             wr.Write("\t");
 
@@ -409,6 +409,7 @@ namespace QrDisplayFree.Forms
             // 
             // dataGridView1
             // 
+            dataGridView1.AllowUserToAddRows = false;
             dataGridView1.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             dataGridView1.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
             dataGridView1.BackgroundColor = Color.White;

@@ -40,11 +40,6 @@ namespace QrDisplayFree.Forms
         public VolumeControl()
         {
             InitializeComponent();
-            if (!Global.f.playaudio)
-            {
-                MessageBox.Show(AudioDisabledMessage);
-                Close();
-            }
         }
 
         private bool IsWifiDisplay()
@@ -114,6 +109,14 @@ namespace QrDisplayFree.Forms
 
         private void VolumeControl_Load(object sender, EventArgs e)
         {
+            // With audio off the form closes once its load is done, so the caller's Show still
+            // finds it whole.
+            if (!Global.f.playaudio)
+            {
+                MessageBox.Show(AudioDisabledMessage);
+                BeginInvoke((Action)Close);
+                return;
+            }
             // Swallowing the wheel stops it from moving the slider, since a wheel change would
             // raise no MouseUp or KeyUp and so would never be sent to the device.
             trackBar1.MouseWheel += new MouseEventHandler(TrackBar1_MouseWheel);
@@ -132,7 +135,7 @@ namespace QrDisplayFree.Forms
                         RestRequest request = new RestRequest(Method.GET);
                         string content = client.Execute(request).Content;
                         // A non-numeric reply throws here and its message is shown in the label.
-                        if (Convert.ToInt32(content) >= 0 && Convert.ToInt32(content) <= 21)
+                        if (Convert.ToInt32(content) >= 1 && Convert.ToInt32(content) <= 21)
                         {
                             label1.Text = string.Concat(VolumeLabelPrefix, content);
                             trackBar1.Value = Convert.ToInt32(content);
