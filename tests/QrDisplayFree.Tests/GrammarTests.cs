@@ -32,6 +32,8 @@ namespace QrDisplayFree.Tests
         {
             MainModule f = Rules("block.txt", @"pick(?<barcpicktype>\d)|host(?<barchostID1>\d+)");
             Assert.Equal("\u0002\u0003\u0004\u0005" + "77\u0006", f.checkRegexBlock("host77"));
+            Rules("block.txt", "host$RDF(barchostID1)RDF$");
+            Assert.Equal("\u0002\u0003\u0004\u0005" + "77\u0006", f.checkRegexBlock("host77;x"));
         }
 
         [Fact]

@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
+using System.Net;
+using System.Web;
 using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
@@ -49,17 +51,56 @@ namespace QrDisplayFree.Tests
         [Fact]
         public void SuccessIsPublishedToTheMqttTopic()
         {
-            MainModule f = Ui.Use("mqtt");
-            int port = Ui.FreePort();
-            Func<string> published = Ui.MqttBroker(port);
-            f.mqttdomain = "127.0.0.1";
-            f.mqttport = port.ToString();
-            f.mqtttopic = "counter/1";
-            f.mqttClient = null;
+            Func<string> published = Ui.UseMqtt("mqtt");
             new DisPlayQR().ShowSuccess("7", "ORD3", "", "", "", "RRN3", false);
             string message = published();
-            Assert.StartsWith("counter/1 {\"ref1\": \"ORD3\"", message);
-            Assert.Contains("\"amount\": \"RRN3\"", message);
+            Assert.StartsWith("counter/1 {\"ref1\": \"ORD3\",\"ref2\": \"RRN3\"", message);
+            Assert.Matches("\"amount\": \"\\D*7\"", message);
+        }
+
+        [Fact]
+        public void FailIsPublishedToTheMqttTopicAsFailed()
+        {
+            Func<string> published = Ui.UseMqtt("mqtttopic");
+            new DisPlayQR().ShowFail("7", "ORD9", "", "", "", "RRN9", false);
+            Assert.StartsWith("counter/1 {\"type\":\"failed\",\"reference\":\"ORD9\"", published());
+        }
+
+        [Fact]
+        public void HttpsApiCallsDoNotEnableSsl3()
+        {
+            MainModule f = Ui.Use("androidapi");
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+            f.androidApi = "https://127.0.0.1:" + Ui.FreePort() + "/fail?";
+            new DisPlayQR().ShowFail("7", "ORD4", "", "", "", "RRN4", false);
+            Assert.Equal(SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12, ServicePointManager.SecurityProtocol);
+        }
+
+        [Fact]
+        public void QrCallsTheApiWithTheQrAndTheAmount()
+        {
+            MainModule f = Ui.Use("callapi");
+            var requests = Ui.HttpDisplay("OK", out string url);
+            f.androidApi = url + "pay?";
+            string payment = new DisPlayQR().GenerateTransaction("9", "ORD7", "", "", "", false);
+            Assert.True(requests.TryTake(out string request, 10000));
+            Assert.StartsWith("/pay?method=p2pqrPay&qr=", request);
+            Assert.Equal(payment, HttpUtility.ParseQueryString(request.Substring(5))["qr"]);
+            Assert.Contains("&amount=9&", request);
+        }
+
+        [Fact]
+        public void PendingCallsTheAndroidApiWithTheAmountAndBankReference()
+        {
+            MainModule f = Ui.Use("android_api_v1");
+            var requests = Ui.HttpDisplay("OK", out string url);
+            f.androidApi = url + "pending?";
+            new DisPlayQR().ShowPending("7", "ORD8", "", "", "", "RRN8", false);
+            Assert.True(requests.TryTake(out string request, 10000));
+            string[] fields = Uri.UnescapeDataString(request).Split('&');
+            Assert.Equal("/pending?ORD8", fields[0]);
+            Assert.Matches("^\\D*7$", fields[2]);
+            Assert.Equal("RRN8", fields[3]);
         }
 
         [Fact]
@@ -109,6 +150,41 @@ namespace QrDisplayFree.Tests
         }
 
         [Fact]
+        public void SmartphoneSuccessIsShrunkAsJpegToTheSizeCap()
+        {
+            MainModule f = Ui.Use("smartphone");
+            f.imagesize = 5;
+            using (var pair = new Ui.SerialPair())
+            {
+                Task<byte[]> display = Task.Run(() =>
+                {
+                    string header = pair.Device.ReadLine();
+                    pair.Device.Write("downloaded");
+                    return pair.Read(int.Parse(header.Substring(header.IndexOf(',') + 1).Trim()));
+                });
+                new DisPlayQR().ShowSuccess("7", "ORD10", "", "", "", "RRN10", false);
+                f.imagesize = 0;
+                Assert.True(display.Wait(15000));
+                Assert.Equal(new byte[] { 0xFF, 0xD8 }, display.Result.Take(2));
+                Assert.InRange(display.Result.Length, 1, 5 * 1024);
+            }
+        }
+
+        [Fact]
+        public void ChecksRefuseMissingSettingsWithoutAMessage()
+        {
+            Ui.Use("serial").serialType = 1;
+            DisPlayQR display = new DisPlayQR();
+            Assert.True(display.checkVpa(false, "1"));
+            Assert.False(display.checkVpa(false, "one"));
+            Transaction.vpa = " ";
+            Assert.False(display.checkVpa(false, "1"));
+            Transaction.vpa = "shop@upi";
+            Transaction.ApplyPort(" ", "115200");
+            Assert.False(display.checkPort(false));
+        }
+
+        [Fact]
         public void ConsoleTypesHandTheFrameToTheConsoleSender()
         {
             Ui.Use("012");
@@ -137,6 +213,27 @@ namespace QrDisplayFree.Tests
             });
             Assert.Equal(8, level);
             Assert.Equal(new[] { "/VOLUME_GET_PATH", "/VOLUME_SET_PATH8" }, requests.Take(2));
+        }
+
+        [Fact]
+        public void VolumeFormWithAudioOffClosesAfterItsMessage()
+        {
+            Ui.Use("WIFI_DISPLAY_TYPE_A").playaudio = false;
+            bool closed = Ui.OnUi(() =>
+            {
+                var timer = new System.Windows.Forms.Timer { Interval = 200 };
+                timer.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(form => form.Modal).ToList().ForEach(form => form.Close());
+                timer.Start();
+                VolumeControl volume = new VolumeControl();
+                volume.Show();
+                for (int i = 0; i < 5; i++)
+                {
+                    Application.DoEvents();
+                }
+                timer.Dispose();
+                return !Application.OpenForms.OfType<VolumeControl>().Any();
+            });
+            Assert.True(closed);
         }
 
         [Fact]

@@ -141,6 +141,22 @@ namespace QrDisplayFree.Tests
         }
 
         /// <summary>
+        /// Sets the display type and points the MQTT settings at a broker for one client on a free
+        /// local port, topic counter/1; returns what the broker receives.
+        /// </summary>
+        public static Func<string> UseMqtt(string displayType)
+        {
+            MainModule f = Use(displayType);
+            int port = FreePort();
+            Func<string> published = MqttBroker(port);
+            f.mqttdomain = "127.0.0.1";
+            f.mqttport = port.ToString();
+            f.mqtttopic = "counter/1";
+            f.mqttClient = null;
+            return published;
+        }
+
+        /// <summary>
         /// A broker for one client: accepts CONNECT and returns the first PUBLISH as topic and
         /// payload.
         /// </summary>
