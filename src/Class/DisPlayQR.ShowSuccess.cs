@@ -7,7 +7,6 @@ using System.IO;
 using System.IO.Ports;
 using System.Linq;
 using System.Net;
-using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
@@ -27,7 +26,6 @@ namespace QrDisplayFree.Class
         /// escaping a branch reach the outer handlers, which show a message box when `showMsg` is
         /// true and always try to log.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void ShowSuccess(string amount, string orderid, string invoiceid, string mnoid, string qrcode_id, string bankrrn, bool showMsg)
         {
             // The lock covers the whole method, including the serial handshakes below. Each wait
