@@ -66,16 +66,14 @@ namespace QrDisplayFree.Class
                     {
                         try
                         {
-                            bool flag = string.IsNullOrEmpty(text);
-                            if (flag)
+                            if (string.IsNullOrEmpty(text))
                             {
                                 text = "บาท";
                             }
                             // The three Wi‑Fi types skip the template-drawing path entirely. They
                             // upload a picture taken from the ad folder, not a rendered amount, so
                             // the amount and bank reference are not drawn for them.
-                            bool flag2 = Global.f.displayType.Trim().ToLower() != "wifi" && Global.f.displayType.Trim().ToLower() != "wifijpg" && Global.f.displayType.Trim().ToLower() != "wifi1";
-                            if (flag2)
+                            if (Global.f.displayType.Trim().ToLower() != "wifi" && Global.f.displayType.Trim().ToLower() != "wifijpg" && Global.f.displayType.Trim().ToLower() != "wifi1")
                             {
                                 try
                                 {
@@ -96,16 +94,14 @@ namespace QrDisplayFree.Class
                                 // nothing sent.
                                 image = Image.FromFile(Transaction.resource_folder + "background.png");
                                 graphics = Graphics.FromImage(image);
-                                bool flag3 = File.Exists(Transaction.resource_folder + "qrcode_logo.png");
-                                if (flag3)
+                                if (File.Exists(Transaction.resource_folder + "qrcode_logo.png"))
                                 {
                                     image2 = Image.FromFile(Transaction.resource_folder + "qrcode_logo.png");
                                 }
                                 // The font size is in pixels, not points, so the amount's height
                                 // on the template does not depend on screen DPI.
                                 Transaction.font = new Font("Tahoma", 36f, FontStyle.Bold, GraphicsUnit.Pixel);
-                                bool flag4 = image2 != null;
-                                if (flag4)
+                                if (image2 != null)
                                 {
                                     // Only the first signed decimal number in `amount` is kept,
                                     // and a baht sign is prefixed. For example, " 150.00 THB"
@@ -140,8 +136,7 @@ namespace QrDisplayFree.Class
                                 // Any type other than "fullscreen" uses a 320x480 output.
                                 // "fullscreen" uses 240x320 and goes straight to the serial port
                                 // as RGB565.
-                                bool flag5 = Global.f.displayType.Trim().ToLower() != "fullscreen";
-                                if (flag5)
+                                if (Global.f.displayType.Trim().ToLower() != "fullscreen")
                                 {
                                     // This cast relies on `Image.FromFile` returning a Bitmap for
                                     // the template's format.
@@ -173,11 +168,9 @@ namespace QrDisplayFree.Class
                                     bankrrn = bankrrn.Trim();
                                     // For "backup", the screen is only previewed locally and
                                     // nothing is sent to a device.
-                                    bool flag6 = Global.f.displayType.Trim().ToLower() != "backup";
-                                    if (flag6)
+                                    if (Global.f.displayType.Trim().ToLower() != "backup")
                                     {
-                                        bool flag7 = Global.f.displayType.Trim().ToLower() == "wifijpg";
-                                        if (flag7)
+                                        if (Global.f.displayType.Trim().ToLower() == "wifijpg")
                                         {
                                             byte[] compressedImageBytes = null;
                                             byte[] array;
@@ -189,15 +182,13 @@ namespace QrDisplayFree.Class
                                             // A size cap in KB applies only when `imagesize` is
                                             // positive. Zero or a negative value sends the
                                             // default-quality JPEG unchanged.
-                                            bool flag8 = Global.f.imagesize > 0;
-                                            if (flag8)
+                                            if (Global.f.imagesize > 0)
                                             {
                                                 // The cap is in kilobytes. For example, an
                                                 // `imagesize` of 50 gives a limit of 51,200 bytes.
                                                 int num = Global.f.imagesize * 1024;
                                                 int num2 = 100;
-                                                bool flag9 = array.Length > num;
-                                                if (flag9)
+                                                if (array.Length > num)
                                                 {
                                                     // Quality steps down from 100 in steps of 5, so at
                                                     // most 20 encodes are tried (100, 95, … 5). If none
@@ -220,8 +211,7 @@ namespace QrDisplayFree.Class
                                                             compressedImageBytes = memoryStream2.ToArray();
                                                         }
                                                         num2 -= 5;
-                                                        bool flag10 = compressedImageBytes.Length <= num;
-                                                        if (flag10)
+                                                        if (compressedImageBytes.Length <= num)
                                                         {
                                                             break;
                                                         }
@@ -266,8 +256,7 @@ namespace QrDisplayFree.Class
                                                 // The sound request is only made after the upload
                                                 // call returns, so audio does not play ahead of the
                                                 // upload call.
-                                                bool playaudio = Global.f.playaudio;
-                                                if (playaudio)
+                                                if (Global.f.playaudio)
                                                 {
                                                     RestClient restClient2 = new RestClient(Global.f.wifijpgApi + "audio.php");
                                                     restClient2.Timeout = 10000;
@@ -281,8 +270,7 @@ namespace QrDisplayFree.Class
                                         }
                                         else
                                         {
-                                            bool flag11 = Global.f.displayType.Trim().ToLower() == "smartphone";
-                                            if (flag11)
+                                            if (Global.f.displayType.Trim().ToLower() == "smartphone")
                                             {
                                                 // The smartphone path sends the image over serial
                                                 // using a handshake protocol: first announce the
@@ -299,13 +287,11 @@ namespace QrDisplayFree.Class
                                                 // so the device can answer on `readserialdata`,
                                                 // which the serial receive side is expected to fill.
                                                 this.Open(showMsg);
-                                                bool flag12 = Global.f.imagesize > 0;
-                                                if (flag12)
+                                                if (Global.f.imagesize > 0)
                                                 {
                                                     int num3 = Global.f.imagesize * 1024;
                                                     int num4 = 100;
-                                                    bool flag13 = array2.Length > num3;
-                                                    if (flag13)
+                                                    if (array2.Length > num3)
                                                     {
                                                         while (num4 > 0)
                                                         {
@@ -322,8 +308,7 @@ namespace QrDisplayFree.Class
                                                                 compressedImageBytes = memoryStream4.ToArray();
                                                             }
                                                             num4 -= 5;
-                                                            bool flag14 = compressedImageBytes.Length <= num3;
-                                                            if (flag14)
+                                                            if (compressedImageBytes.Length <= num3)
                                                             {
                                                                 break;
                                                             }
@@ -370,24 +355,21 @@ namespace QrDisplayFree.Class
                                                 {
                                                     // Waits at most 500 polls of 10 ms, about 5 seconds,
                                                     // for the device to acknowledge the header.
-                                                    bool flag16 = num5 >= 500;
-                                                    if (flag16)
+                                                    if (num5 >= 500)
                                                     {
                                                         break;
                                                     }
                                                     try
                                                     {
                                                         string readserialdata = Global.f.readserialdata;
-                                                        bool flag17 = !string.IsNullOrWhiteSpace(readserialdata);
-                                                        if (flag17)
+                                                        if (!string.IsNullOrWhiteSpace(readserialdata))
                                                         {
                                                             // The last non-empty reply is kept, but only a reply
                                                             // containing "downloaded" allows the image to be
                                                             // sent. Any other reply, or a timeout, skips the
                                                             // transfer silently.
                                                             str = readserialdata;
-                                                            bool flag18 = readserialdata.ToLower().ToString().Trim().Contains("downloaded");
-                                                            if (flag18)
+                                                            if (readserialdata.ToLower().ToString().Trim().Contains("downloaded"))
                                                             {
                                                                 str = "downloaded";
                                                                 break;
@@ -406,8 +388,7 @@ namespace QrDisplayFree.Class
                                                 // When no acknowledgement arrives, nothing more is
                                                 // sent for this payment, including the audio
                                                 // command.
-                                                bool flag19 = str.ToLower().ToString().Trim() == "downloaded";
-                                                if (flag19)
+                                                if (str.ToLower().ToString().Trim() == "downloaded")
                                                 {
                                                     try
                                                     {
@@ -425,19 +406,16 @@ namespace QrDisplayFree.Class
                                                                 // The install wait is also limited to about 5
                                                                 // seconds. When it ends, whether by timeout or by
                                                                 // "installed", audio still proceeds.
-                                                                bool flag21 = num6 >= 500;
-                                                                if (flag21)
+                                                                if (num6 >= 500)
                                                                 {
                                                                     break;
                                                                 }
                                                                 try
                                                                 {
                                                                     string readserialdata2 = Global.f.readserialdata;
-                                                                    bool flag22 = !string.IsNullOrWhiteSpace(readserialdata2);
-                                                                    if (flag22)
+                                                                    if (!string.IsNullOrWhiteSpace(readserialdata2))
                                                                     {
-                                                                        bool flag23 = readserialdata2.ToLower().ToString().Trim().Contains("installed");
-                                                                        if (flag23)
+                                                                        if (readserialdata2.ToLower().ToString().Trim().Contains("installed"))
                                                                         {
                                                                             break;
                                                                         }
@@ -458,8 +436,7 @@ namespace QrDisplayFree.Class
                                                         }
                                                         try
                                                         {
-                                                            bool playaudio2 = Global.f.playaudio;
-                                                            if (playaudio2)
+                                                            if (Global.f.playaudio)
                                                             {
                                                                 // This command is sent without a newline append, so
                                                                 // the "\r\n" here is its only terminator.
@@ -477,19 +454,16 @@ namespace QrDisplayFree.Class
                                             }
                                             else
                                             {
-                                                bool flag24 = Global.f.displayType.Trim().ToLower() == "android" || Global.f.displayType.Trim().ToLower() == "androidfull";
-                                                if (flag24)
+                                                if (Global.f.displayType.Trim().ToLower() == "android" || Global.f.displayType.Trim().ToLower() == "androidfull")
                                                 {
                                                     try
                                                     {
                                                         string androidApi = Global.f.androidApi;
                                                         // An empty Android endpoint is not an error. The
                                                         // operator is told only when `showMsg` is true.
-                                                        bool flag25 = androidApi.ToString().Trim().ToLower() != "";
-                                                        if (flag25)
+                                                        if (androidApi.ToString().Trim().ToLower() != "")
                                                         {
-                                                            bool flag26 = androidApi.ToString().ToLower().Contains("https:");
-                                                            if (flag26)
+                                                            if (androidApi.ToString().ToLower().Contains("https:"))
                                                             {
                                                                 // This widens the allowed TLS versions process-wide
                                                                 // for HTTPS endpoints. .NET 4.5 does not enable TLS
@@ -539,8 +513,7 @@ namespace QrDisplayFree.Class
                                                         }
                                                         else
                                                         {
-                                                            bool flag27 = showMsg;
-                                                            if (flag27)
+                                                            if (showMsg)
                                                             {
                                                                 MessageBox.Show("ยังไม่ระบุ โปรแกรม Android Full พร้อมเพย์");
                                                             }
@@ -548,8 +521,7 @@ namespace QrDisplayFree.Class
                                                     }
                                                     catch (Exception ex)
                                                     {
-                                                        bool flag28 = showMsg;
-                                                        if (flag28)
+                                                        if (showMsg)
                                                         {
                                                             MessageBox.Show(ex.Message);
                                                         }
@@ -575,11 +547,9 @@ namespace QrDisplayFree.Class
                                                 }
                                                 else
                                                 {
-                                                    bool flag29 = Global.f.displayType.Trim().ToLower() == "mqtt" || Global.f.displayType.Trim().ToLower() == "mqttfull";
-                                                    if (flag29)
+                                                    if (Global.f.displayType.Trim().ToLower() == "mqtt" || Global.f.displayType.Trim().ToLower() == "mqttfull")
                                                     {
-                                                        bool flag30 = Global.f.mqttClient == null;
-                                                        if (flag30)
+                                                        if (Global.f.mqttClient == null)
                                                         {
                                                             // The broker is addressed by the first IP returned
                                                             // for `mqttdomain`. DNS failure or an empty result
@@ -592,8 +562,7 @@ namespace QrDisplayFree.Class
                                                         // makes each publish try a fresh connection rather
                                                         // than reuse a dead one. The old client is left
                                                         // unreferenced.
-                                                        bool flag31 = !Global.f.mqttClient.IsConnected;
-                                                        if (flag31)
+                                                        if (!Global.f.mqttClient.IsConnected)
                                                         {
                                                             Global.f.mqttClient = new MqttClient(Dns.GetHostAddresses(Global.f.mqttdomain)[0], Convert.ToInt32(Global.f.mqttport), false, null, null, MqttSslProtocols.TLSv1_2);
                                                             Global.f.mqttClient.Connect(Guid.NewGuid().ToString(), Global.f.mqttusername, Global.f.mqttpassword);
@@ -623,14 +592,12 @@ namespace QrDisplayFree.Class
                                                     }
                                                     else
                                                     {
-                                                        bool flag32 = Global.f.displayType.Trim().ToLower() == "serial";
-                                                        if (flag32)
+                                                        if (Global.f.displayType.Trim().ToLower() == "serial")
                                                         {
                                                             // `checkPort` gates every serial-based send. When it
                                                             // returns false, nothing is sent; any message is up
                                                             // to `checkPort` and `showMsg`.
-                                                            bool flag33 = this.checkPort(showMsg);
-                                                            if (flag33)
+                                                            if (this.checkPort(showMsg))
                                                             {
                                                                 this.Open(showMsg);
                                                                 SendByte.Write(string.Concat(new string[]
@@ -646,11 +613,9 @@ namespace QrDisplayFree.Class
                                                         }
                                                         else
                                                         {
-                                                            bool flag34 = Global.f.displayType.Trim().ToLower() == "serialjpg";
-                                                            if (flag34)
+                                                            if (Global.f.displayType.Trim().ToLower() == "serialjpg")
                                                             {
-                                                                bool flag35 = this.checkPort(showMsg);
-                                                                if (flag35)
+                                                                if (this.checkPort(showMsg))
                                                                 {
                                                                     // "serialjpg" does not write through `SendByte`. It
                                                                     // closes this app's port so that an external console
@@ -665,11 +630,9 @@ namespace QrDisplayFree.Class
                                                                         // every other value uses `MySerial`. The same choice
                                                                         // is repeated when passing the port name and baud
                                                                         // rate below.
-                                                                        bool flag36 = Global.f.serialType != 1;
-                                                                        if (flag36)
+                                                                        if (Global.f.serialType != 1)
                                                                         {
-                                                                            bool flag37 = MySerial.comSerial != null && MySerial.comSerial.IsOpen;
-                                                                            if (flag37)
+                                                                            if (MySerial.comSerial != null && MySerial.comSerial.IsOpen)
                                                                             {
                                                                                 try
                                                                                 {
@@ -689,8 +652,7 @@ namespace QrDisplayFree.Class
                                                                         }
                                                                         else
                                                                         {
-                                                                            bool flag38 = MySerialCore.comSerial != null && MySerialCore.comSerial.IsOpen;
-                                                                            if (flag38)
+                                                                            if (MySerialCore.comSerial != null && MySerialCore.comSerial.IsOpen)
                                                                             {
                                                                                 try
                                                                                 {
@@ -716,8 +678,7 @@ namespace QrDisplayFree.Class
                                                                     // a matching size band is configured for "dr-m3a".
                                                                     int num8 = 2;
                                                                     int num9 = 1000;
-                                                                    bool flag39 = Global.f.callconsoletype == "dr-m3a" && Global.f.chunk != null && Global.f.chunk.Length != 0;
-                                                                    if (flag39)
+                                                                    if (Global.f.callconsoletype == "dr-m3a" && Global.f.chunk != null && Global.f.chunk.Length != 0)
                                                                     {
                                                                         try
                                                                         {
@@ -732,15 +693,13 @@ namespace QrDisplayFree.Class
                                                                                 {
                                                                                     ','
                                                                                 });
-                                                                                bool flag40 = array5.Length >= 3;
-                                                                                if (flag40)
+                                                                                if (array5.Length >= 3)
                                                                                 {
                                                                                     string[] array6 = array5[0].ToString().Split(new char[]
                                                                                     {
                                                                                         '-'
                                                                                     });
-                                                                                    bool flag41 = array6.Length >= 2 && array4.Length >= Convert.ToInt32(array6[0]) && array4.Length <= Convert.ToInt32(array6[1]);
-                                                                                    if (flag41)
+                                                                                    if (array6.Length >= 2 && array4.Length >= Convert.ToInt32(array6[0]) && array4.Length <= Convert.ToInt32(array6[1]))
                                                                                     {
                                                                                         // The second field is multiplied by 1000 and
                                                                                         // rounded, so "1.5" becomes 1500. A malformed entry
@@ -770,19 +729,16 @@ namespace QrDisplayFree.Class
                                                             }
                                                             else
                                                             {
-                                                                bool flag42 = Global.f.displayType.Trim().ToLower() == "serialhd";
-                                                                if (flag42)
+                                                                if (Global.f.displayType.Trim().ToLower() == "serialhd")
                                                                 {
-                                                                    bool flag43 = this.checkPort(showMsg);
-                                                                    if (flag43)
+                                                                    if (this.checkPort(showMsg))
                                                                     {
                                                                         this.Open(showMsg);
                                                                         SendByte.Write(this.ToBmp16(bmpFile));
                                                                         // After the bitmap, an optional command string is
                                                                         // sent 500 ms later with a newline, giving the
                                                                         // display time to take the image first.
-                                                                        bool flag44 = !string.IsNullOrWhiteSpace(Global.f.atsuccess);
-                                                                        if (flag44)
+                                                                        if (!string.IsNullOrWhiteSpace(Global.f.atsuccess))
                                                                         {
                                                                             Thread.Sleep(500);
                                                                             SendByte.Write(Global.f.atsuccess + Environment.NewLine);
@@ -793,8 +749,7 @@ namespace QrDisplayFree.Class
                                                                 {
                                                                     // Any other display type falls back to sending the
                                                                     // 16-bit bitmap over serial.
-                                                                    bool flag45 = this.checkPort(showMsg);
-                                                                    if (flag45)
+                                                                    if (this.checkPort(showMsg))
                                                                     {
                                                                         this.Open(showMsg);
                                                                         SendByte.Write(this.ToBmp16(bmpFile));
@@ -825,8 +780,7 @@ namespace QrDisplayFree.Class
                                     catch
                                     {
                                     }
-                                    bool flag46 = this.checkPort(showMsg);
-                                    if (flag46)
+                                    if (this.checkPort(showMsg))
                                     {
                                         this.Open(showMsg);
                                         SendByte.Write(Global.f.RGB565(bmpFile2));
@@ -835,8 +789,7 @@ namespace QrDisplayFree.Class
                             }
                             else
                             {
-                                bool flag47 = Global.f.displayType.Trim().ToLower() == "wifi";
-                                if (flag47)
+                                if (Global.f.displayType.Trim().ToLower() == "wifi")
                                 {
                                     byte[] compressedImageBytes = null;
                                     try
@@ -859,8 +812,7 @@ namespace QrDisplayFree.Class
                                     var imageExtensions = Global.f.imageExtensions;
                                     string[] files = Directory.GetFiles(path, "*.*");
                                     string[] array7 = files.Where(file => imageExtensions.Contains(Path.GetExtension(file).ToLower())).ToArray<string>();
-                                    bool flag48 = array7.Length != 0;
-                                    if (flag48)
+                                    if (array7.Length != 0)
                                     {
                                         // A new Random per call is seeded from the clock, so two
                                         // payments in very quick succession may pick the same
@@ -874,8 +826,7 @@ namespace QrDisplayFree.Class
                                         // resource folder is used instead, and it must exist.
                                         text5 = Transaction.resource_folder + "background.jpg";
                                     }
-                                    bool flag49 = string.IsNullOrWhiteSpace(text5);
-                                    if (flag49)
+                                    if (string.IsNullOrWhiteSpace(text5))
                                     {
                                         text5 = Transaction.resource_folder + "background.jpg";
                                     }
@@ -900,13 +851,11 @@ namespace QrDisplayFree.Class
                                         resized.Save(memoryStream5, ImageFormat.Jpeg);
                                         array8 = memoryStream5.ToArray();
                                     }
-                                    bool flag50 = Global.f.imagesize > 0;
-                                    if (flag50)
+                                    if (Global.f.imagesize > 0)
                                     {
                                         int num10 = Global.f.imagesize * 1024;
                                         int num11 = 100;
-                                        bool flag51 = array8.Length > num10;
-                                        if (flag51)
+                                        if (array8.Length > num10)
                                         {
                                             while (num11 > 0)
                                             {
@@ -921,8 +870,7 @@ namespace QrDisplayFree.Class
                                                     compressedImageBytes = memoryStream6.ToArray();
                                                 }
                                                 num11 -= 5;
-                                                bool flag52 = compressedImageBytes.Length <= num10;
-                                                if (flag52)
+                                                if (compressedImageBytes.Length <= num10)
                                                 {
                                                     break;
                                                 }
@@ -958,8 +906,7 @@ namespace QrDisplayFree.Class
                                     restClient4.Execute(restRequest3);
                                     try
                                     {
-                                        bool playaudio3 = Global.f.playaudio;
-                                        if (playaudio3)
+                                        if (Global.f.playaudio)
                                         {
                                             RestClient restClient5 = new RestClient(Global.f.wifijpgApi1 + "audio.php");
                                             restClient5.Timeout = 10000;
@@ -1400,8 +1347,7 @@ namespace QrDisplayFree.Class
                             // Exceptions from any delivery branch end up here and are logged with
                             // type and stack trace. The finally block still releases the template
                             // images.
-                            bool flag57 = showMsg;
-                            if (flag57)
+                            if (showMsg)
                             {
                                 MessageBox.Show(ex2.Message);
                             }
@@ -1430,8 +1376,7 @@ namespace QrDisplayFree.Class
                 {
                     // This catches failures outside the inner try, such as the settings dialog
                     // throwing.
-                    bool flag59 = showMsg;
-                    if (flag59)
+                    if (showMsg)
                     {
                         MessageBox.Show(ex4.Message);
                     }
@@ -1460,23 +1405,19 @@ namespace QrDisplayFree.Class
                     // is never assigned, so its check always finds null.
                     try
                     {
-                        bool flag60 = image != null;
-                        if (flag60)
+                        if (image != null)
                         {
                             image.Dispose();
                         }
-                        bool flag61 = graphics != null;
-                        if (flag61)
+                        if (graphics != null)
                         {
                             graphics.Dispose();
                         }
-                        bool flag62 = image2 != null;
-                        if (flag62)
+                        if (image2 != null)
                         {
                             image2.Dispose();
                         }
-                        bool flag63 = image3 != null;
-                        if (flag63)
+                        if (image3 != null)
                         {
                             image3.Dispose();
                         }
