@@ -42,16 +42,16 @@ namespace QrDisplayFree.Class
                 qrcode_id = qrcode_id.Trim();
                 amount = amount.Trim();
                 bankrrn = bankrrn.Trim();
-                // These are disposed in the finally block. Only the composed background (`image`),
+                // These are disposed in the finally block. Only the composed `background`,
                 // its Graphics and the logo are tracked here. The resized bitmaps handed to the
                 // picture box are not disposed, because the control keeps displaying them.
-                Image image = null;
-                Image image2 = null;
+                Image background = null;
+                Image logo = null;
                 Image image3 = null;
                 Graphics graphics = null;
-                // `text` is always empty at this point, so the check below always swaps in the
+                // `currency` is always empty at this point, so the check below always swaps in the
                 // currency word used when no logo file is present.
-                string text = "";
+                string currency = "";
                 try
                 {
                     // An empty display type means nothing is configured. The success screen is not
@@ -66,9 +66,9 @@ namespace QrDisplayFree.Class
                     {
                         try
                         {
-                            if (string.IsNullOrEmpty(text))
+                            if (string.IsNullOrEmpty(currency))
                             {
-                                text = "บาท";
+                                currency = "บาท";
                             }
                             // The three Wi‑Fi types skip the template-drawing path entirely. They
                             // upload a picture taken from the ad folder, not a rendered amount, so
@@ -92,16 +92,16 @@ namespace QrDisplayFree.Class
                                 // The template must exist in the resource folder. A missing or
                                 // unreadable file throws here and ends in the outer catch with
                                 // nothing sent.
-                                image = Image.FromFile(Transaction.resource_folder + "background.png");
-                                graphics = Graphics.FromImage(image);
+                                background = Image.FromFile(Transaction.resource_folder + "background.png");
+                                graphics = Graphics.FromImage(background);
                                 if (File.Exists(Transaction.resource_folder + "qrcode_logo.png"))
                                 {
-                                    image2 = Image.FromFile(Transaction.resource_folder + "qrcode_logo.png");
+                                    logo = Image.FromFile(Transaction.resource_folder + "qrcode_logo.png");
                                 }
                                 // The font size is in pixels, not points, so the amount's height
                                 // on the template does not depend on screen DPI.
                                 Transaction.font = new Font("Tahoma", 36f, FontStyle.Bold, GraphicsUnit.Pixel);
-                                if (image2 != null)
+                                if (logo != null)
                                 {
                                     // Only the first signed decimal number in `amount` is kept,
                                     // and a baht sign is prefixed. For example, " 150.00 THB"
@@ -114,8 +114,8 @@ namespace QrDisplayFree.Class
                                     // the logo is drawn at x = (320-200-40)/2+4 = 44. The text
                                     // starts at (320-200+40)/2 = 80, so the +4 shift makes the
                                     // logo overlap the text by 4 px.
-                                    graphics.DrawImage(image2, (image.Size.Width - size.Width - image2.Width) / 2 + 4, 230, image2.Width, image2.Height);
-                                    graphics.DrawString(amount, Transaction.font, Brushes.Black, (float)((image.Size.Width - size.Width + image2.Width) / 2), 230f);
+                                    graphics.DrawImage(logo, (background.Size.Width - size.Width - logo.Width) / 2 + 4, 230, logo.Width, logo.Height);
+                                    graphics.DrawString(amount, Transaction.font, Brushes.Black, (float)((background.Size.Width - size.Width + logo.Width) / 2), 230f);
                                     Font font = new Font("Tahoma", 5f);
                                     // The bank reference is drawn in very small type in the
                                     // bottom-left area. This font and the one in the other branch
@@ -127,9 +127,9 @@ namespace QrDisplayFree.Class
                                     // Without a logo, the currency word is prefixed to the
                                     // extracted number instead of the baht sign. The same drawing
                                     // positions are kept.
-                                    amount = text + Regex.Match(amount, "(\\-|\\+)? ?\\d+(\\.\\d+)?").Value;
+                                    amount = currency + Regex.Match(amount, "(\\-|\\+)? ?\\d+(\\.\\d+)?").Value;
                                     Size size2 = TextRenderer.MeasureText(amount, Transaction.font);
-                                    graphics.DrawString(amount, Transaction.font, Brushes.Black, (float)((image.Size.Width - size2.Width) / 2), 230f);
+                                    graphics.DrawString(amount, Transaction.font, Brushes.Black, (float)((background.Size.Width - size2.Width) / 2), 230f);
                                     Font font2 = new Font("Tahoma", 5f);
                                     graphics.DrawString(bankrrn, font2, Brushes.Black, 10f, 280f);
                                 }
@@ -140,7 +140,7 @@ namespace QrDisplayFree.Class
                                 {
                                     // This cast relies on `Image.FromFile` returning a Bitmap for
                                     // the template's format.
-                                    Bitmap bitmap = (Bitmap)image;
+                                    Bitmap bitmap = (Bitmap)background;
                                     // Two copies of the same size are made. `resized` goes to the
                                     // picture box, which then owns it, while `bmpFile` is
                                     // converted for serial sending. This means encoding never
@@ -767,7 +767,7 @@ namespace QrDisplayFree.Class
                                 {
                                     // The 240x320 output for "fullscreen" is sent in RGB565 form
                                     // produced by `Global.f.RGB565`, with no handshake.
-                                    Bitmap bitmap2 = (Bitmap)image;
+                                    Bitmap bitmap2 = (Bitmap)background;
                                     Bitmap resized2 = new Bitmap(bitmap2, new Size(240, 320));
                                     Bitmap bmpFile2 = new Bitmap(bitmap2, new Size(240, 320));
                                     try
@@ -1405,17 +1405,17 @@ namespace QrDisplayFree.Class
                     // is never assigned, so its check always finds null.
                     try
                     {
-                        if (image != null)
+                        if (background != null)
                         {
-                            image.Dispose();
+                            background.Dispose();
                         }
                         if (graphics != null)
                         {
                             graphics.Dispose();
                         }
-                        if (image2 != null)
+                        if (logo != null)
                         {
-                            image2.Dispose();
+                            logo.Dispose();
                         }
                         if (image3 != null)
                         {
