@@ -348,14 +348,14 @@ namespace QrDisplayFree.Class
                                                     compressedImageBytes.Length.ToString(),
                                                     System.Environment.NewLine
                                                 }));
-                                                bool flag15 = true;
-                                                int num5 = 0;
-                                                string str = "";
-                                                while (flag15)
+                                                bool waiting = true;
+                                                int tries = 0;
+                                                string reply = "";
+                                                while (waiting)
                                                 {
                                                     // Waits at most 500 polls of 10 ms, about 5 seconds,
                                                     // for the device to acknowledge the header.
-                                                    if (num5 >= 500)
+                                                    if (tries >= 500)
                                                     {
                                                         break;
                                                     }
@@ -368,10 +368,10 @@ namespace QrDisplayFree.Class
                                                             // containing "downloaded" allows the image to be
                                                             // sent. Any other reply, or a timeout, skips the
                                                             // transfer silently.
-                                                            str = readserialdata;
+                                                            reply = readserialdata;
                                                             if (readserialdata.ToLower().ToString().Trim().Contains("downloaded"))
                                                             {
-                                                                str = "downloaded";
+                                                                reply = "downloaded";
                                                                 break;
                                                             }
                                                         }
@@ -383,12 +383,12 @@ namespace QrDisplayFree.Class
                                                     {
                                                     }
                                                     Thread.Sleep(10);
-                                                    num5++;
+                                                    tries++;
                                                 }
                                                 // When no acknowledgement arrives, nothing more is
                                                 // sent for this payment, including the audio
                                                 // command.
-                                                if (str.ToLower().ToString().Trim() == "downloaded")
+                                                if (reply.ToLower().ToString().Trim() == "downloaded")
                                                 {
                                                     try
                                                     {
@@ -399,14 +399,14 @@ namespace QrDisplayFree.Class
                                                         SendByte.WriteWithChunk(compressedImageBytes);
                                                         try
                                                         {
-                                                            bool flag20 = true;
-                                                            int num6 = 0;
-                                                            while (flag20)
+                                                            bool installing = true;
+                                                            int installTries = 0;
+                                                            while (installing)
                                                             {
                                                                 // The install wait is also limited to about 5
                                                                 // seconds. When it ends, whether by timeout or by
                                                                 // "installed", audio still proceeds.
-                                                                if (num6 >= 500)
+                                                                if (installTries >= 500)
                                                                 {
                                                                     break;
                                                                 }
@@ -428,7 +428,7 @@ namespace QrDisplayFree.Class
                                                                 {
                                                                 }
                                                                 Thread.Sleep(10);
-                                                                num6++;
+                                                                installTries++;
                                                             }
                                                         }
                                                         catch
