@@ -186,15 +186,15 @@ namespace QrDisplayFree.Class
                                             {
                                                 // The cap is in kilobytes. For example, an
                                                 // `imagesize` of 50 gives a limit of 51,200 bytes.
-                                                int num = Global.f.imagesize * 1024;
-                                                int num2 = 100;
-                                                if (array.Length > num)
+                                                int maxBytes = Global.f.imagesize * 1024;
+                                                int quality = 100;
+                                                if (array.Length > maxBytes)
                                                 {
                                                     // Quality steps down from 100 in steps of 5, so at
                                                     // most 20 encodes are tried (100, 95, … 5). If none
                                                     // fits, the quality-5 result is sent even though it
                                                     // exceeds the cap.
-                                                    while (num2 > 0)
+                                                    while (quality > 0)
                                                     {
                                                         using (MemoryStream memoryStream2 = new MemoryStream())
                                                         {
@@ -206,12 +206,12 @@ namespace QrDisplayFree.Class
                                                                                       where _.FormatID == ImageFormat.Jpeg.Guid
                                                                                       select _).FirstOrDefault<ImageCodecInfo>();
                                                             EncoderParameters encoderParameters = new EncoderParameters(1);
-                                                            encoderParameters.Param[0] = new EncoderParameter(Encoder.Quality, (long)num2);
+                                                            encoderParameters.Param[0] = new EncoderParameter(Encoder.Quality, (long)quality);
                                                             resized.Save(memoryStream2, encoder, encoderParameters);
                                                             compressedImageBytes = memoryStream2.ToArray();
                                                         }
-                                                        num2 -= 5;
-                                                        if (compressedImageBytes.Length <= num)
+                                                        quality -= 5;
+                                                        if (compressedImageBytes.Length <= maxBytes)
                                                         {
                                                             break;
                                                         }
@@ -289,11 +289,11 @@ namespace QrDisplayFree.Class
                                                 this.Open(showMsg);
                                                 if (Global.f.imagesize > 0)
                                                 {
-                                                    int num3 = Global.f.imagesize * 1024;
-                                                    int num4 = 100;
-                                                    if (array2.Length > num3)
+                                                    int maxBytes = Global.f.imagesize * 1024;
+                                                    int quality = 100;
+                                                    if (array2.Length > maxBytes)
                                                     {
-                                                        while (num4 > 0)
+                                                        while (quality > 0)
                                                         {
                                                             using (MemoryStream memoryStream4 = new MemoryStream())
                                                             {
@@ -303,12 +303,12 @@ namespace QrDisplayFree.Class
                                                                                            where _.FormatID == ImageFormat.Jpeg.Guid
                                                                                            select _).FirstOrDefault<ImageCodecInfo>();
                                                                 EncoderParameters encoderParameters2 = new EncoderParameters(1);
-                                                                encoderParameters2.Param[0] = new EncoderParameter(Encoder.Quality, (long)num4);
+                                                                encoderParameters2.Param[0] = new EncoderParameter(Encoder.Quality, (long)quality);
                                                                 resized.Save(memoryStream4, encoder2, encoderParameters2);
                                                                 compressedImageBytes = memoryStream4.ToArray();
                                                             }
-                                                            num4 -= 5;
-                                                            if (compressedImageBytes.Length <= num3)
+                                                            quality -= 5;
+                                                            if (compressedImageBytes.Length <= maxBytes)
                                                             {
                                                                 break;
                                                             }
@@ -853,11 +853,11 @@ namespace QrDisplayFree.Class
                                     }
                                     if (Global.f.imagesize > 0)
                                     {
-                                        int num10 = Global.f.imagesize * 1024;
-                                        int num11 = 100;
-                                        if (array8.Length > num10)
+                                        int maxBytes = Global.f.imagesize * 1024;
+                                        int quality = 100;
+                                        if (array8.Length > maxBytes)
                                         {
-                                            while (num11 > 0)
+                                            while (quality > 0)
                                             {
                                                 using (MemoryStream memoryStream6 = new MemoryStream())
                                                 {
@@ -865,12 +865,12 @@ namespace QrDisplayFree.Class
                                                                                where _.FormatID == ImageFormat.Jpeg.Guid
                                                                                select _).FirstOrDefault<ImageCodecInfo>();
                                                     EncoderParameters encoderParameters3 = new EncoderParameters(1);
-                                                    encoderParameters3.Param[0] = new EncoderParameter(Encoder.Quality, (long)num11);
+                                                    encoderParameters3.Param[0] = new EncoderParameter(Encoder.Quality, (long)quality);
                                                     resized.Save(memoryStream6, encoder3, encoderParameters3);
                                                     compressedImageBytes = memoryStream6.ToArray();
                                                 }
-                                                num11 -= 5;
-                                                if (compressedImageBytes.Length <= num10)
+                                                quality -= 5;
+                                                if (compressedImageBytes.Length <= maxBytes)
                                                 {
                                                     break;
                                                 }
@@ -970,11 +970,11 @@ namespace QrDisplayFree.Class
                                     }
                                     if (Global.f.imagesize > 0)
                                     {
-                                        int num12 = Global.f.imagesize * 1024;
-                                        int num13 = 100;
-                                        if (array10.Length > num12)
+                                        int maxBytes = Global.f.imagesize * 1024;
+                                        int quality = 100;
+                                        if (array10.Length > maxBytes)
                                         {
-                                            while (num13 > 0)
+                                            while (quality > 0)
                                             {
                                                 using (MemoryStream memoryStream8 = new MemoryStream())
                                                 {
@@ -982,12 +982,12 @@ namespace QrDisplayFree.Class
                                                                                where _.FormatID == ImageFormat.Jpeg.Guid
                                                                                select _).FirstOrDefault<ImageCodecInfo>();
                                                     EncoderParameters encoderParameters4 = new EncoderParameters(1);
-                                                    encoderParameters4.Param[0] = new EncoderParameter(Encoder.Quality, (long)num13);
+                                                    encoderParameters4.Param[0] = new EncoderParameter(Encoder.Quality, (long)quality);
                                                     resized.Save(memoryStream8, encoder4, encoderParameters4);
                                                     compressedImageBytes = memoryStream8.ToArray();
                                                 }
-                                                num13 -= 5;
-                                                if (compressedImageBytes.Length <= num12)
+                                                quality -= 5;
+                                                if (compressedImageBytes.Length <= maxBytes)
                                                 {
                                                     break;
                                                 }
@@ -1090,11 +1090,11 @@ namespace QrDisplayFree.Class
                                         }
                                         if (Global.f.imagesize > 0)
                                         {
-                                            int num14 = Global.f.imagesize * 1024;
-                                            int num15 = 100;
-                                            if (array12.Length > num14)
+                                            int maxBytes = Global.f.imagesize * 1024;
+                                            int quality = 100;
+                                            if (array12.Length > maxBytes)
                                             {
-                                                while (num15 > 0)
+                                                while (quality > 0)
                                                 {
                                                     using (MemoryStream memoryStream10 = new MemoryStream())
                                                     {
@@ -1102,12 +1102,12 @@ namespace QrDisplayFree.Class
                                                                                    where _.FormatID == ImageFormat.Jpeg.Guid
                                                                                    select _).FirstOrDefault<ImageCodecInfo>();
                                                         EncoderParameters encoderParameters5 = new EncoderParameters(1);
-                                                        encoderParameters5.Param[0] = new EncoderParameter(Encoder.Quality, (long)num15);
+                                                        encoderParameters5.Param[0] = new EncoderParameter(Encoder.Quality, (long)quality);
                                                         resized.Save(memoryStream10, encoder5, encoderParameters5);
                                                         compressedImageBytes = memoryStream10.ToArray();
                                                     }
-                                                    num15 -= 5;
-                                                    if (compressedImageBytes.Length <= num14)
+                                                    quality -= 5;
+                                                    if (compressedImageBytes.Length <= maxBytes)
                                                     {
                                                         break;
                                                     }
@@ -1184,11 +1184,11 @@ namespace QrDisplayFree.Class
                                         }
                                         if (Global.f.imagesize > 0)
                                         {
-                                            int num16 = Global.f.imagesize * 1024;
-                                            int num17 = 100;
-                                            if (array14.Length > num16)
+                                            int maxBytes = Global.f.imagesize * 1024;
+                                            int quality = 100;
+                                            if (array14.Length > maxBytes)
                                             {
-                                                while (num17 > 0)
+                                                while (quality > 0)
                                                 {
                                                     using (MemoryStream memoryStream12 = new MemoryStream())
                                                     {
@@ -1196,12 +1196,12 @@ namespace QrDisplayFree.Class
                                                                                    where _.FormatID == ImageFormat.Jpeg.Guid
                                                                                    select _).FirstOrDefault<ImageCodecInfo>();
                                                         EncoderParameters encoderParameters6 = new EncoderParameters(1);
-                                                        encoderParameters6.Param[0] = new EncoderParameter(Encoder.Quality, (long)num17);
+                                                        encoderParameters6.Param[0] = new EncoderParameter(Encoder.Quality, (long)quality);
                                                         resized.Save(memoryStream12, encoder6, encoderParameters6);
                                                         compressedImageBytes = memoryStream12.ToArray();
                                                     }
-                                                    num17 -= 5;
-                                                    if (compressedImageBytes.Length <= num16)
+                                                    quality -= 5;
+                                                    if (compressedImageBytes.Length <= maxBytes)
                                                     {
                                                         break;
                                                     }
