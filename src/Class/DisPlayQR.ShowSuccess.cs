@@ -676,8 +676,8 @@ namespace QrDisplayFree.Class
                                                                     }
                                                                     // These defaults are passed to `ConsoleCall` unless
                                                                     // a matching size band is configured for "dr-m3a".
-                                                                    int num8 = 2;
-                                                                    int num9 = 1000;
+                                                                    int delay = 2;
+                                                                    int value = 1000;
                                                                     if (Global.f.callconsoletype == "dr-m3a" && Global.f.chunk != null && Global.f.chunk.Length != 0)
                                                                     {
                                                                         try
@@ -705,8 +705,8 @@ namespace QrDisplayFree.Class
                                                                                         // rounded, so "1.5" becomes 1500. A malformed entry
                                                                                         // throws, which abandons the remaining entries and
                                                                                         // keeps the defaults.
-                                                                                        num8 = Convert.ToInt32(Convert.ToDouble(array5[1].ToString()) * 1000.0);
-                                                                                        num9 = Convert.ToInt32(array5[2].ToString());
+                                                                                        delay = Convert.ToInt32(Convert.ToDouble(array5[1].ToString()) * 1000.0);
+                                                                                        value = Convert.ToInt32(array5[2].ToString());
                                                                                         break;
                                                                                     }
                                                                                 }
@@ -721,7 +721,7 @@ namespace QrDisplayFree.Class
                                                                     // overwritten on every payment.
                                                                     File.WriteAllBytes(Application.StartupPath + "\\image.gen", array4);
                                                                     ConsoleCall consoleCall = new ConsoleCall();
-                                                                    consoleCall.start((Global.f.serialType != 1) ? MySerial.portName : MySerialCore.portName, (Global.f.serialType != 1) ? MySerial.baudRate.ToString() : MySerialCore.baudRate.ToString(), Application.StartupPath + "\\image.gen", Global.f.callconsoletype, num8, num9);
+                                                                    consoleCall.start((Global.f.serialType != 1) ? MySerial.portName : MySerialCore.portName, (Global.f.serialType != 1) ? MySerial.baudRate.ToString() : MySerialCore.baudRate.ToString(), Application.StartupPath + "\\image.gen", Global.f.callconsoletype, delay, value);
                                                                     // This brief pause follows the launch of the
                                                                     // external console process.
                                                                     Thread.Sleep(100);
