@@ -173,11 +173,11 @@ namespace QrDisplayFree.Class
                                         if (Global.f.displayType.Trim().ToLower() == "wifijpg")
                                         {
                                             byte[] compressedImageBytes = null;
-                                            byte[] array;
+                                            byte[] jpegBytes;
                                             using (MemoryStream memoryStream = new MemoryStream())
                                             {
                                                 resized.Save(memoryStream, ImageFormat.Jpeg);
-                                                array = memoryStream.ToArray();
+                                                jpegBytes = memoryStream.ToArray();
                                             }
                                             // A size cap in KB applies only when `imagesize` is
                                             // positive. Zero or a negative value sends the
@@ -188,7 +188,7 @@ namespace QrDisplayFree.Class
                                                 // `imagesize` of 50 gives a limit of 51,200 bytes.
                                                 int maxBytes = Global.f.imagesize * 1024;
                                                 int quality = 100;
-                                                if (array.Length > maxBytes)
+                                                if (jpegBytes.Length > maxBytes)
                                                 {
                                                     // Quality steps down from 100 in steps of 5, so at
                                                     // most 20 encodes are tried (100, 95, … 5). If none
@@ -219,12 +219,12 @@ namespace QrDisplayFree.Class
                                                 }
                                                 else
                                                 {
-                                                    compressedImageBytes = array;
+                                                    compressedImageBytes = jpegBytes;
                                                 }
                                             }
                                             else
                                             {
-                                                compressedImageBytes = array;
+                                                compressedImageBytes = jpegBytes;
                                             }
                                             try
                                             {
@@ -277,11 +277,11 @@ namespace QrDisplayFree.Class
                                                 // payload, wait for "downloaded", then send the
                                                 // bytes in chunks, then wait for "installed".
                                                 byte[] compressedImageBytes = null;
-                                                byte[] array2;
+                                                byte[] jpegBytes;
                                                 using (MemoryStream memoryStream3 = new MemoryStream())
                                                 {
                                                     resized.Save(memoryStream3, ImageFormat.Jpeg);
-                                                    array2 = memoryStream3.ToArray();
+                                                    jpegBytes = memoryStream3.ToArray();
                                                 }
                                                 // The port is opened before the header is written,
                                                 // so the device can answer on `readserialdata`,
@@ -291,7 +291,7 @@ namespace QrDisplayFree.Class
                                                 {
                                                     int maxBytes = Global.f.imagesize * 1024;
                                                     int quality = 100;
-                                                    if (array2.Length > maxBytes)
+                                                    if (jpegBytes.Length > maxBytes)
                                                     {
                                                         while (quality > 0)
                                                         {
@@ -316,12 +316,12 @@ namespace QrDisplayFree.Class
                                                     }
                                                     else
                                                     {
-                                                        compressedImageBytes = array2;
+                                                        compressedImageBytes = jpegBytes;
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    compressedImageBytes = array2;
+                                                    compressedImageBytes = jpegBytes;
                                                 }
                                                 try
                                                 {
@@ -845,17 +845,17 @@ namespace QrDisplayFree.Class
                                     catch
                                     {
                                     }
-                                    byte[] array8;
+                                    byte[] jpegBytes;
                                     using (MemoryStream memoryStream5 = new MemoryStream())
                                     {
                                         resized.Save(memoryStream5, ImageFormat.Jpeg);
-                                        array8 = memoryStream5.ToArray();
+                                        jpegBytes = memoryStream5.ToArray();
                                     }
                                     if (Global.f.imagesize > 0)
                                     {
                                         int maxBytes = Global.f.imagesize * 1024;
                                         int quality = 100;
-                                        if (array8.Length > maxBytes)
+                                        if (jpegBytes.Length > maxBytes)
                                         {
                                             while (quality > 0)
                                             {
@@ -878,12 +878,12 @@ namespace QrDisplayFree.Class
                                         }
                                         else
                                         {
-                                            compressedImageBytes = array8;
+                                            compressedImageBytes = jpegBytes;
                                         }
                                     }
                                     else
                                     {
-                                        compressedImageBytes = array8;
+                                        compressedImageBytes = jpegBytes;
                                     }
                                     try
                                     {
@@ -962,17 +962,17 @@ namespace QrDisplayFree.Class
                                     catch
                                     {
                                     }
-                                    byte[] array10;
+                                    byte[] jpegBytes;
                                     using (MemoryStream memoryStream7 = new MemoryStream())
                                     {
                                         resized.Save(memoryStream7, ImageFormat.Jpeg);
-                                        array10 = memoryStream7.ToArray();
+                                        jpegBytes = memoryStream7.ToArray();
                                     }
                                     if (Global.f.imagesize > 0)
                                     {
                                         int maxBytes = Global.f.imagesize * 1024;
                                         int quality = 100;
-                                        if (array10.Length > maxBytes)
+                                        if (jpegBytes.Length > maxBytes)
                                         {
                                             while (quality > 0)
                                             {
@@ -995,12 +995,12 @@ namespace QrDisplayFree.Class
                                         }
                                         else
                                         {
-                                            compressedImageBytes = array10;
+                                            compressedImageBytes = jpegBytes;
                                         }
                                     }
                                     else
                                     {
-                                        compressedImageBytes = array10;
+                                        compressedImageBytes = jpegBytes;
                                     }
                                     try
                                     {
@@ -1082,17 +1082,17 @@ namespace QrDisplayFree.Class
                                         catch
                                         {
                                         }
-                                        byte[] array12;
+                                        byte[] jpegBytes;
                                         using (MemoryStream memoryStream9 = new MemoryStream())
                                         {
                                             resized.Save(memoryStream9, ImageFormat.Jpeg);
-                                            array12 = memoryStream9.ToArray();
+                                            jpegBytes = memoryStream9.ToArray();
                                         }
                                         if (Global.f.imagesize > 0)
                                         {
                                             int maxBytes = Global.f.imagesize * 1024;
                                             int quality = 100;
-                                            if (array12.Length > maxBytes)
+                                            if (jpegBytes.Length > maxBytes)
                                             {
                                                 while (quality > 0)
                                                 {
@@ -1115,12 +1115,12 @@ namespace QrDisplayFree.Class
                                             }
                                             else
                                             {
-                                                compressedImageBytes = array12;
+                                                compressedImageBytes = jpegBytes;
                                             }
                                         }
                                         else
                                         {
-                                            compressedImageBytes = array12;
+                                            compressedImageBytes = jpegBytes;
                                         }
                                         try
                                         {
@@ -1176,17 +1176,17 @@ namespace QrDisplayFree.Class
                                         catch
                                         {
                                         }
-                                        byte[] array14;
+                                        byte[] jpegBytes;
                                         using (MemoryStream memoryStream11 = new MemoryStream())
                                         {
                                             resized.Save(memoryStream11, ImageFormat.Jpeg);
-                                            array14 = memoryStream11.ToArray();
+                                            jpegBytes = memoryStream11.ToArray();
                                         }
                                         if (Global.f.imagesize > 0)
                                         {
                                             int maxBytes = Global.f.imagesize * 1024;
                                             int quality = 100;
-                                            if (array14.Length > maxBytes)
+                                            if (jpegBytes.Length > maxBytes)
                                             {
                                                 while (quality > 0)
                                                 {
@@ -1209,12 +1209,12 @@ namespace QrDisplayFree.Class
                                             }
                                             else
                                             {
-                                                compressedImageBytes = array14;
+                                                compressedImageBytes = jpegBytes;
                                             }
                                         }
                                         else
                                         {
-                                            compressedImageBytes = array14;
+                                            compressedImageBytes = jpegBytes;
                                         }
                                         try
                                         {
