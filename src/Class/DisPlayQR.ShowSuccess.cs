@@ -567,14 +567,14 @@ namespace QrDisplayFree.Class
                                                             Global.f.mqttClient = new MqttClient(Dns.GetHostAddresses(Global.f.mqttdomain)[0], Convert.ToInt32(Global.f.mqttport), false, null, null, MqttSslProtocols.TLSv1_2);
                                                             Global.f.mqttClient.Connect(Guid.NewGuid().ToString(), Global.f.mqttusername, Global.f.mqttpassword);
                                                         }
-                                                        DateTime d = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                                                        DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                                                         // Unix time in whole seconds. For example, 2:00 UTC
                                                         // on 2 January 1970 gives 93600.
-                                                        long num7 = (long)(DateTime.UtcNow - d).TotalSeconds;
+                                                        long unixSeconds = (long)(DateTime.UtcNow - epoch).TotalSeconds;
                                                         // The JSON is assembled by concatenation without
                                                         // escaping, so a quote or backslash in `orderid`,
                                                         // `bankrrn` or `amount` produces invalid JSON.
-                                                        string text4 = string.Concat(new object[]
+                                                        string payload = string.Concat(new object[]
                                                         {
                                                             "{\"ref1\": \"",
                                                             orderid,
@@ -585,10 +585,10 @@ namespace QrDisplayFree.Class
                                                             "\",\"amount_paid\": \"",
                                                             amount,
                                                             "\", \"paidtimestamp\": \"",
-                                                            num7,
+                                                            unixSeconds,
                                                             "\"}"
                                                         });
-                                                        Global.f.mqttClient.Publish(Global.f.mqtttopic, System.Text.Encoding.UTF8.GetBytes(text4));
+                                                        Global.f.mqttClient.Publish(Global.f.mqtttopic, System.Text.Encoding.UTF8.GetBytes(payload));
                                                     }
                                                     else
                                                     {
@@ -621,8 +621,8 @@ namespace QrDisplayFree.Class
                                                                     // closes this app's port so that an external console
                                                                     // process launched by `ConsoleCall` can take over
                                                                     // the same COM port.
-                                                                    byte[] array3 = this.ToBmp16(bmpFile);
-                                                                    byte[] array4 = new ImageCompressor().CompressAndSaveImage(array3);
+                                                                    byte[] bmp16 = this.ToBmp16(bmpFile);
+                                                                    byte[] compressed = new ImageCompressor().CompressAndSaveImage(bmp16);
                                                                     try
                                                                     {
                                                                         // The port object to release depends on
@@ -699,7 +699,7 @@ namespace QrDisplayFree.Class
                                                                                     {
                                                                                         '-'
                                                                                     });
-                                                                                    if (array6.Length >= 2 && array4.Length >= Convert.ToInt32(array6[0]) && array4.Length <= Convert.ToInt32(array6[1]))
+                                                                                    if (array6.Length >= 2 && compressed.Length >= Convert.ToInt32(array6[0]) && compressed.Length <= Convert.ToInt32(array6[1]))
                                                                                     {
                                                                                         // The second field is multiplied by 1000 and
                                                                                         // rounded, so "1.5" becomes 1500. A malformed entry
@@ -719,7 +719,7 @@ namespace QrDisplayFree.Class
                                                                     // The compressed image is handed over through a
                                                                     // fixed file in the start-up folder, which is
                                                                     // overwritten on every payment.
-                                                                    File.WriteAllBytes(Application.StartupPath + "\\image.gen", array4);
+                                                                    File.WriteAllBytes(Application.StartupPath + "\\image.gen", compressed);
                                                                     ConsoleCall consoleCall = new ConsoleCall();
                                                                     consoleCall.start((Global.f.serialType != 1) ? MySerial.portName : MySerialCore.portName, (Global.f.serialType != 1) ? MySerial.baudRate.ToString() : MySerialCore.baudRate.ToString(), Application.StartupPath + "\\image.gen", Global.f.callconsoletype, delay, value);
                                                                     // This brief pause follows the launch of the
