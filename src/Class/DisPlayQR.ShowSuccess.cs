@@ -689,24 +689,24 @@ namespace QrDisplayFree.Class
                                                                                 // contains the compressed size wins. For example,
                                                                                 // "0-20000,1.5,500" with 15,000 bytes gives 1500 and
                                                                                 // 500.
-                                                                                string[] array5 = Global.f.chunk[i].Split(new char[]
+                                                                                string[] fields = Global.f.chunk[i].Split(new char[]
                                                                                 {
                                                                                     ','
                                                                                 });
-                                                                                if (array5.Length >= 3)
+                                                                                if (fields.Length >= 3)
                                                                                 {
-                                                                                    string[] array6 = array5[0].ToString().Split(new char[]
+                                                                                    string[] sizeRange = fields[0].ToString().Split(new char[]
                                                                                     {
                                                                                         '-'
                                                                                     });
-                                                                                    if (array6.Length >= 2 && compressed.Length >= Convert.ToInt32(array6[0]) && compressed.Length <= Convert.ToInt32(array6[1]))
+                                                                                    if (sizeRange.Length >= 2 && compressed.Length >= Convert.ToInt32(sizeRange[0]) && compressed.Length <= Convert.ToInt32(sizeRange[1]))
                                                                                     {
                                                                                         // The second field is multiplied by 1000 and
                                                                                         // rounded, so "1.5" becomes 1500. A malformed entry
                                                                                         // throws, which abandons the remaining entries and
                                                                                         // keeps the defaults.
-                                                                                        delay = Convert.ToInt32(Convert.ToDouble(array5[1].ToString()) * 1000.0);
-                                                                                        value = Convert.ToInt32(array5[2].ToString());
+                                                                                        delay = Convert.ToInt32(Convert.ToDouble(fields[1].ToString()) * 1000.0);
+                                                                                        value = Convert.ToInt32(fields[2].ToString());
                                                                                         break;
                                                                                     }
                                                                                 }
