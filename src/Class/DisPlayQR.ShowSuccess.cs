@@ -475,11 +475,11 @@ namespace QrDisplayFree.Class
                                                             // Values are inserted without URL encoding, so an
                                                             // order id containing "&" or a space changes the
                                                             // query string.
-                                                            string text2 = "?action=paymentsuccess&pa=1&orderid=*orderid*&paytype=qr2&tx=*rrn*&datetime=*datetime*";
-                                                            text2 = Regex.Replace(text2, "\\*orderid\\*", orderid.Trim(), RegexOptions.IgnoreCase);
-                                                            text2 = Regex.Replace(text2, "\\*datetime\\*", DateTime.Now.ToString("yyyyMMddHHmmss"), RegexOptions.IgnoreCase);
-                                                            text2 = Regex.Replace(text2, "\\*rrn\\*", bankrrn.Trim(), RegexOptions.IgnoreCase);
-                                                            RestClient restClient3 = new RestClient(androidApi + text2);
+                                                            string query = "?action=paymentsuccess&pa=1&orderid=*orderid*&paytype=qr2&tx=*rrn*&datetime=*datetime*";
+                                                            query = Regex.Replace(query, "\\*orderid\\*", orderid.Trim(), RegexOptions.IgnoreCase);
+                                                            query = Regex.Replace(query, "\\*datetime\\*", DateTime.Now.ToString("yyyyMMddHHmmss"), RegexOptions.IgnoreCase);
+                                                            query = Regex.Replace(query, "\\*rrn\\*", bankrrn.Trim(), RegexOptions.IgnoreCase);
+                                                            RestClient restClient3 = new RestClient(androidApi + query);
                                                             // The 30-second timeout blocks the screen lock for
                                                             // that long when the Android device is unreachable.
                                                             restClient3.Timeout = 30000;
