@@ -4,14 +4,12 @@ using System.Net.Sockets;
 
 using RJCP.IO.Ports;
 using System.Security.Cryptography;
-using System.Runtime.CompilerServices;
 using System.IO.Ports;
 namespace QrDisplayFree.Class
 {
     public partial class DisPlayQR
     {
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void StartAd()
         {
             try
@@ -32,7 +30,6 @@ namespace QrDisplayFree.Class
                 MessageBox.Show((q).Message);
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void StopAd()
         {
             try

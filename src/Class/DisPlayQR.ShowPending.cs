@@ -11,7 +11,6 @@ namespace QrDisplayFree.Class
     using System.Net;
     using System.Net.Mail;
     using System.Net.Security;
-    using System.Runtime.CompilerServices;
     using System.Security.Cryptography.X509Certificates;
     using System.Security.Authentication;
     using System.Text;
@@ -25,7 +24,6 @@ namespace QrDisplayFree.Class
 
     public partial class DisPlayQR
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void ShowPending(string amount, string orderid, string invoiceid, string mnoid, string qrcode_id, string bankrrn, bool showMsg)
         {
             // All screen updates go through this lock, so only one pending screen is drawn and

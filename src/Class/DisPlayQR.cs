@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
@@ -16,7 +15,6 @@ namespace QrDisplayFree.Class
     /// </summary>
     public partial class DisPlayQR
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public byte[] ToBmp16(Bitmap filename)
         {
             // Works on a copy so the caller's bitmap is left undisposed and can keep being used.
@@ -58,7 +56,6 @@ namespace QrDisplayFree.Class
             return array;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Open(bool showMsg)
         {
             // For this display type no serial port is used, so opening is skipped entirely.
@@ -114,7 +111,6 @@ namespace QrDisplayFree.Class
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool checkPort(bool showMsg)
         {
             // The same display type that skips opening also counts as a valid port.
@@ -212,7 +208,6 @@ namespace QrDisplayFree.Class
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool checkVpa(bool showMsg, string amount)
         {
             if (Global.f.displayType.Trim().ToLower() == EncodedStrings.Get(20266))
@@ -312,7 +307,6 @@ namespace QrDisplayFree.Class
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string SetVolume(string volume)
         {
             // Holding lockscreen keeps other screen writes off the port, so the reply read below
@@ -381,7 +375,6 @@ namespace QrDisplayFree.Class
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetVolume()
         {
             // Same lock, buffer reset and five-second polling as SetVolume; the two must use the
