@@ -320,10 +320,9 @@ namespace QrDisplayFree.Class
                     // taken as this command's reply.
                     Global.f.readserialdata = "";
                     SendByte.WriteWithoutNewLine(EncodedStrings.Get(35724) + volume);
-                    bool flag = true;
                     int num = 0;
                     string text = "";
-                    while (flag)
+                    while (true)
                     {
                         // Polls up to 500 times at 10 ms, so the reply is awaited for roughly five
                         // seconds at most.
@@ -386,10 +385,9 @@ namespace QrDisplayFree.Class
                     this.Open(true);
                     Global.f.readserialdata = "";
                     SendByte.WriteWithoutNewLine(EncodedStrings.Get(35860));
-                    bool flag = true;
                     int num = 0;
                     string text = "";
-                    while (flag)
+                    while (true)
                     {
                         if (num >= 500)
                         {
