@@ -308,13 +308,12 @@ namespace QrDisplayFree.Class
                                         // count + CR. The device learns from it how many JPEG
                                         // bytes follow.
                                         SendByte.WriteWithoutNewLine("3104QRC" + DateTime.Now.Ticks.ToString() + ":" + compressedBytes.Length.ToString() + "\r");
-                                        bool flag = true;
                                         int num7 = 0;
                                         string str7 = "";
                                         // The loop waits at most 500 polls of 10 ms, about 5
                                         // seconds, for the ready reply. It stores the last
                                         // non-blank text it saw.
-                                        while (flag)
+                                        while (true)
                                         {
                                             if (num7 >= 500)
                                             {
@@ -359,12 +358,11 @@ namespace QrDisplayFree.Class
                                                 SendByte.WriteWithChunk(compressedBytes);
                                                 try
                                                 {
-                                                    bool flag2 = true;
                                                     int num8 = 0;
                                                     // The completion wait is also about 5 seconds.
                                                     // Timing out does not block the sound command that
                                                     // follows.
-                                                    while (flag2)
+                                                    while (true)
                                                     {
                                                         if (num8 >= 500)
                                                         {
@@ -1097,10 +1095,9 @@ namespace QrDisplayFree.Class
                                 Open(showMsg);
                                 Global.f.readserialdata = "";
                                 SendByte.WriteWithoutNewLine("3104QRC" + DateTime.Now.Ticks.ToString() + ":" + compressedImageBytes.Length.ToString() + "\r");
-                                bool flag3 = true;
                                 int num37 = 0;
                                 string str20 = "";
-                                while (flag3)
+                                while (true)
                                 {
                                     if (num37 >= 500)
                                     {
@@ -1138,9 +1135,8 @@ namespace QrDisplayFree.Class
                                         SendByte.WriteWithChunk(compressedImageBytes);
                                         try
                                         {
-                                            bool flag4 = true;
                                             int num38 = 0;
-                                            while (flag4)
+                                            while (true)
                                             {
                                                 if (num38 >= 500)
                                                 {
