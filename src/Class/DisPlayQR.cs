@@ -15,45 +15,45 @@ namespace QrDisplayFree.Class
     /// </summary>
     public partial class DisPlayQR
     {
-        public byte[] ToBmp16(Bitmap filename)
+        public byte[] ToBmp16(Bitmap source)
         {
             // Works on a copy so the caller's bitmap is left undisposed and can keep being used.
-            Bitmap bitmap = new Bitmap(filename);
+            Bitmap bitmap = new Bitmap(source);
             // Two bytes per pixel; a 320x240 image gives 153,600 bytes.
-            byte[] array = new byte[bitmap.Width * bitmap.Height * 2];
-            ushort num = 0;
-            ushort num2 = 0;
-            int num3 = 0;
-            int num4 = 0;
-            while (num4 < bitmap.Height)
+            byte[] bytes = new byte[bitmap.Width * bitmap.Height * 2];
+            ushort rgb565 = 0;
+            ushort greenBits = 0;
+            int offset = 0;
+            int y = 0;
+            while (y < bitmap.Height)
             {
-                int num5 = 0;
-                while (num5 < bitmap.Width)
+                int x = 0;
+                while (x < bitmap.Width)
                 {
                     // Rows are read from the bottom up, so the first bytes hold the image's last
                     // row; the display expects that order.
-                    Color pixel = bitmap.GetPixel(num5, bitmap.Height - num4 - 1);
-                    byte b = (byte)(pixel.R >> 3 & 31);
-                    pixel = bitmap.GetPixel(num5, bitmap.Height - num4 - 1);
-                    byte b2 = (byte)(pixel.G >> 2 & 63);
-                    pixel = bitmap.GetPixel(num5, bitmap.Height - num4 - 1);
-                    byte b3 = (byte)(pixel.B >> 3 & 31);
-                    ushort num6 = (ushort)(b << 11);
-                    num2 = (ushort)(b2 << 5);
+                    Color pixel = bitmap.GetPixel(x, bitmap.Height - y - 1);
+                    byte red = (byte)(pixel.R >> 3 & 31);
+                    pixel = bitmap.GetPixel(x, bitmap.Height - y - 1);
+                    byte green = (byte)(pixel.G >> 2 & 63);
+                    pixel = bitmap.GetPixel(x, bitmap.Height - y - 1);
+                    byte blue = (byte)(pixel.B >> 3 & 31);
+                    ushort redBits = (ushort)(red << 11);
+                    greenBits = (ushort)(green << 5);
                     // RGB565 packs red into bits 11-15, green into 5-10 and blue into 0-4.
                     // Example: pure white (255,255,255) gives 31<<11 | 63<<5 | 31 = 0xFFFF.
-                    num = (ushort)(num6 | num2 | (ushort)b3);
+                    rgb565 = (ushort)(redBits | greenBits | blue);
                     // The high byte is written first (big-endian), so 0xF800 (pure red) becomes
                     // bytes 0xF8, 0x00.
-                    array[num3] = (byte)(num >> 8);
-                    array[num3 + 1] = (byte)(num & 255);
-                    num3 += 2;
-                    num5++;
+                    bytes[offset] = (byte)(rgb565 >> 8);
+                    bytes[offset + 1] = (byte)(rgb565 & 255);
+                    offset += 2;
+                    x++;
                 }
-                num4++;
+                y++;
             }
             bitmap.Dispose();
-            return array;
+            return bytes;
         }
 
         public void Open(bool showMsg)
