@@ -320,13 +320,13 @@ namespace QrDisplayFree.Class
                     // taken as this command's reply.
                     Global.f.readserialdata = "";
                     SendByte.WriteWithoutNewLine(EncodedStrings.Get(35724) + volume);
-                    int num = 0;
-                    string text = "";
+                    int polls = 0;
+                    string reply = "";
                     while (true)
                     {
                         // Polls up to 500 times at 10 ms, so the reply is awaited for roughly five
                         // seconds at most.
-                        if (num >= 500)
+                        if (polls >= 500)
                         {
                             break;
                         }
@@ -337,13 +337,13 @@ namespace QrDisplayFree.Class
                             string readserialdata = Global.f.readserialdata;
                             if (!string.IsNullOrWhiteSpace(readserialdata))
                             {
-                                text = readserialdata;
+                                reply = readserialdata;
                                 // Only a reply containing the expected marker ends the wait; any
                                 // other non-empty data keeps polling.
                                 if (readserialdata.ToLower().ToString().Trim().Contains(EncodedStrings.Get(35750)))
                                 {
                                     string pattern = EncodedStrings.Get(35774);
-                                    Match match = Regex.Match(text.ToLower().Trim(), pattern);
+                                    Match match = Regex.Match(reply.ToLower().Trim(), pattern);
                                     if (match.Success)
                                     {
                                         return match.Value.ToString();
@@ -361,7 +361,7 @@ namespace QrDisplayFree.Class
                         {
                         }
                         Thread.Sleep(10);
-                        num++;
+                        polls++;
                     }
                     return EncodedStrings.Get(35814) + volume;
                 }
@@ -385,11 +385,11 @@ namespace QrDisplayFree.Class
                     this.Open(true);
                     Global.f.readserialdata = "";
                     SendByte.WriteWithoutNewLine(EncodedStrings.Get(35860));
-                    int num = 0;
-                    string text = "";
+                    int polls = 0;
+                    string reply = "";
                     while (true)
                     {
-                        if (num >= 500)
+                        if (polls >= 500)
                         {
                             break;
                         }
@@ -398,11 +398,11 @@ namespace QrDisplayFree.Class
                             string readserialdata = Global.f.readserialdata;
                             if (!string.IsNullOrWhiteSpace(readserialdata))
                             {
-                                text = readserialdata;
+                                reply = readserialdata;
                                 if (readserialdata.ToLower().ToString().Trim().Contains(EncodedStrings.Get(34038)))
                                 {
                                     string pattern = EncodedStrings.Get(35882);
-                                    Match match = Regex.Match(text.ToString().ToLower().Trim(), pattern);
+                                    Match match = Regex.Match(reply.ToString().ToLower().Trim(), pattern);
                                     if (match.Success)
                                     {
                                         return match.Value.ToString();
@@ -420,7 +420,7 @@ namespace QrDisplayFree.Class
                         {
                         }
                         Thread.Sleep(10);
-                        num++;
+                        polls++;
                     }
                     return EncodedStrings.Get(34070) + (-1).ToString();
                 }
