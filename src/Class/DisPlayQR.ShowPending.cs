@@ -40,8 +40,8 @@ namespace QrDisplayFree.Class
                 amount = amount.Trim();
                 bankrrn = bankrrn.Trim();
 
-                Image image = null;
-                Image image2 = null;
+                Image template = null;
+                Image currencyIcon = null;
                 Graphics graphics = null;
                 try
                 {
@@ -78,20 +78,20 @@ namespace QrDisplayFree.Class
                         }
                         // Image.FromFile keeps pending.jpg locked until the image is disposed in
                         // finally. A missing file throws and ends up in the outer catch.
-                        image = Image.FromFile(Transaction.resource_folder + "pending.jpg");
-                        graphics = Graphics.FromImage(image);
+                        template = Image.FromFile(Transaction.resource_folder + "pending.jpg");
+                        graphics = Graphics.FromImage(template);
 
                         // The currency icon is optional. Its presence decides whether the amount
                         // gets a drawn icon or the text prefix.
                         if (File.Exists(Transaction.resource_folder + "Thai_Baht.png"))
                         {
-                            image2 = Image.FromFile(Transaction.resource_folder + "Thai_Baht.png");
+                            currencyIcon = Image.FromFile(Transaction.resource_folder + "Thai_Baht.png");
                         }
 
                         // The font is sized in pixels, so the text height does not depend on
                         // screen DPI.
                         Transaction.font = new Font("Microsoft Sans Serif", 36f, FontStyle.Bold, GraphicsUnit.Pixel);
-                        if (image2 != null)
+                        if (currencyIcon != null)
                         {
                             // Only the leading run of digits, dots and commas is kept. The pattern
                             // can match zero characters, so an amount that starts with any other
@@ -101,10 +101,10 @@ namespace QrDisplayFree.Class
                             // The icon and the text are centred together, using integer division.
                             // Example: a 320-wide image, 200-wide text and a 40-wide icon give
                             // (320-200-40)/2+4 = 44 for the icon x.
-                            graphics.DrawImage(image2, (((image.Size.Width - size.Width) - image2.Width) / 2) + 4, 230, image2.Width, image2.Height);
+                            graphics.DrawImage(currencyIcon, (((template.Size.Width - size.Width) - currencyIcon.Width) / 2) + 4, 230, currencyIcon.Width, currencyIcon.Height);
                             // The text starts half the icon width to the right of plain centring.
                             // With the same numbers, (320-200+40)/2 = 80.
-                            graphics.DrawString(amount, Transaction.font, Brushes.Black, (float)((image.Size.Width - size.Width + image2.Width) / 2), 230f);
+                            graphics.DrawString(amount, Transaction.font, Brushes.Black, (float)((template.Size.Width - size.Width + currencyIcon.Width) / 2), 230f);
                             Font font2 = new Font("Microsoft Sans Serif", 5f);
                             // The bank reference is drawn in tiny type at a fixed spot below the
                             // amount.
@@ -116,7 +116,7 @@ namespace QrDisplayFree.Class
                             // the digits, with no space, for example "Pending12.50".
                             amount = message + Regex.Match(amount, @"[0-9.,]*").Value;
                             Size size2 = TextRenderer.MeasureText(amount, Transaction.font);
-                            graphics.DrawString(amount, Transaction.font, Brushes.Black, (float)((image.Size.Width - size2.Width) / 2), 230f);
+                            graphics.DrawString(amount, Transaction.font, Brushes.Black, (float)((template.Size.Width - size2.Width) / 2), 230f);
                             Font font3 = new Font("Microsoft Sans Serif", 5f);
                             graphics.DrawString(bankrrn, font3, Brushes.Black, 10f, 280f);
                         }
@@ -126,7 +126,7 @@ namespace QrDisplayFree.Class
                         {
                             // The cast relies on Image.FromFile returning a Bitmap for a JPEG
                             // file.
-                            Bitmap bitmap2 = (Bitmap) image;
+                            Bitmap bitmap2 = (Bitmap) template;
                             // "resized" feeds the preview and the JPEG paths. "dt" is a separate
                             // copy used for the RGB565 paths, so the two never share one bitmap
                             // across threads.
@@ -656,7 +656,7 @@ namespace QrDisplayFree.Class
                         {
                             // "com_jpg" sends a 240x320 frame in RGB565 through Global.f.RGB565
                             // rather than ToBmp16.
-                            Bitmap bitmap3 = (Bitmap) image;
+                            Bitmap bitmap3 = (Bitmap) template;
                             Bitmap resized = new Bitmap(bitmap3, new Size(240, 320));
                             Bitmap fk = new Bitmap(bitmap3, new Size(240, 320));
                             try
@@ -1204,17 +1204,17 @@ namespace QrDisplayFree.Class
                     // any of them unset.
                     try
                     {
-                        if (image != null)
+                        if (template != null)
                         {
-                            image.Dispose();
+                            template.Dispose();
                         }
                         if (graphics != null)
                         {
                             graphics.Dispose();
                         }
-                        if (image2 != null)
+                        if (currencyIcon != null)
                         {
-                            image2.Dispose();
+                            currencyIcon.Dispose();
                         }
                     }
                     catch
