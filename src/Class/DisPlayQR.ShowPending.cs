@@ -169,13 +169,13 @@ namespace QrDisplayFree.Class
                                     if (Global.f.imagesize > 0)
                                     {
                                         // Example: an imagesize of 50 gives a 51,200-byte limit.
-                                        int num = Global.f.imagesize * 1024;
-                                        int num2 = 100;
+                                        int maxBytes = Global.f.imagesize * 1024;
+                                        int quality = 100;
                                         // Re-encoding happens only when the default JPEG is over
                                         // the limit. Quality drops from 100 in steps of 5 until
                                         // the result fits. If quality 5 still does not fit, the
                                         // quality-5 bytes are sent anyway.
-                                        if (jpgBytes.Length > num)
+                                        if (jpgBytes.Length > maxBytes)
                                         {
                                             do
                                             {
@@ -185,20 +185,20 @@ namespace QrDisplayFree.Class
                                                     // that an explicit quality parameter can be passed.
                                                     ImageCodecInfo encoder = ImageCodecInfo.GetImageDecoders().FirstOrDefault<ImageCodecInfo>(codec => (codec.FormatID == ImageFormat.Jpeg.Guid));
                                                     EncoderParameters encoderParams = new EncoderParameters(1);
-                                                    encoderParams.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long) num2);
+                                                    encoderParams.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long) quality);
                                                     resized.Save(stream2, encoder, encoderParams);
                                                     compressedImageBytes = stream2.ToArray();
                                                 }
                                                 // Quality is lowered after the attempt, so the size
                                                 // check applies to the quality just tried. The loop
-                                                // ends after quality 5, when num2 reaches 0.
-                                                num2 -= 5;
-                                                if (compressedImageBytes.Length <= num)
+                                                // ends after quality 5, when quality reaches 0.
+                                                quality -= 5;
+                                                if (compressedImageBytes.Length <= maxBytes)
                                                 {
                                                     break;
                                                 }
                                             }
-                                            while (num2 > 0);
+                                            while (quality > 0);
                                         }
                                         else
                                         {
@@ -260,9 +260,9 @@ namespace QrDisplayFree.Class
                                         Open(showMsg);
                                         if (Global.f.imagesize > 0)
                                         {
-                                            int num5 = Global.f.imagesize * 1024;
-                                            int num6 = 100;
-                                            if (jpg.Length > num5)
+                                            int maxBytes = Global.f.imagesize * 1024;
+                                            int quality = 100;
+                                            if (jpg.Length > maxBytes)
                                             {
                                                 do
                                                 {
@@ -270,17 +270,17 @@ namespace QrDisplayFree.Class
                                                     {
                                                         ImageCodecInfo encoder = ImageCodecInfo.GetImageDecoders().FirstOrDefault<ImageCodecInfo>(codec => (codec.FormatID == ImageFormat.Jpeg.Guid));
                                                         EncoderParameters encoderParams = new EncoderParameters(1);
-                                                        encoderParams.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long) num6);
+                                                        encoderParams.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long) quality);
                                                         resized.Save(stream4, encoder, encoderParams);
                                                         compressedBytes = stream4.ToArray();
                                                     }
-                                                    num6 -= 5;
-                                                    if (compressedBytes.Length <= num5)
+                                                    quality -= 5;
+                                                    if (compressedBytes.Length <= maxBytes)
                                                     {
                                                         break;
                                                     }
                                                 }
-                                                while (num6 > 0);
+                                                while (quality > 0);
                                             }
                                             else
                                             {
@@ -739,9 +739,9 @@ namespace QrDisplayFree.Class
                             if (Global.f.imagesize > 0)
                             {
                                 // 0x400 is 1024, so this is the same KiB limit as above.
-                                int num13 = Global.f.imagesize * 0x400;
-                                int num14 = 100;
-                                if (buffer.Length > num13)
+                                int maxBytes = Global.f.imagesize * 0x400;
+                                int quality = 100;
+                                if (buffer.Length > maxBytes)
                                 {
                                     do
                                     {
@@ -749,17 +749,17 @@ namespace QrDisplayFree.Class
                                         {
                                             ImageCodecInfo encoder = ImageCodecInfo.GetImageDecoders().FirstOrDefault<ImageCodecInfo>(codec => (codec.FormatID == ImageFormat.Jpeg.Guid));
                                             EncoderParameters encoderParams = new EncoderParameters(1);
-                                            encoderParams.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long) num14);
+                                            encoderParams.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long) quality);
                                             resized.Save(ms, encoder, encoderParams);
                                             compressedImageBytes = ms.ToArray();
                                         }
-                                        num14 -= 5;
-                                        if (compressedImageBytes.Length <= num13)
+                                        quality -= 5;
+                                        if (compressedImageBytes.Length <= maxBytes)
                                         {
                                             break;
                                         }
                                     }
-                                    while (num14 > 0);
+                                    while (quality > 0);
                                 }
                                 else
                                 {
@@ -847,9 +847,9 @@ namespace QrDisplayFree.Class
                             }
                             if (Global.f.imagesize > 0)
                             {
-                                int num21 = Global.f.imagesize * 0x400;
-                                int num22 = 100;
-                                if (buffer3.Length > num21)
+                                int maxBytes = Global.f.imagesize * 0x400;
+                                int quality = 100;
+                                if (buffer3.Length > maxBytes)
                                 {
                                     do
                                     {
@@ -857,17 +857,17 @@ namespace QrDisplayFree.Class
                                         {
                                             ImageCodecInfo info3 = ImageCodecInfo.GetImageDecoders().FirstOrDefault<ImageCodecInfo>(codec => (codec.FormatID == ImageFormat.Jpeg.Guid));
                                             EncoderParameters parameters3 = new EncoderParameters(1);
-                                            parameters3.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long) num22);
+                                            parameters3.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long) quality);
                                             resized.Save(ms, info3, parameters3);
                                             compressedImageBytes = ms.ToArray();
                                         }
-                                        num22 -= 5;
-                                        if (compressedImageBytes.Length <= num21)
+                                        quality -= 5;
+                                        if (compressedImageBytes.Length <= maxBytes)
                                         {
                                             break;
                                         }
                                     }
-                                    while (num22 > 0);
+                                    while (quality > 0);
                                 }
                                 else
                                 {
@@ -958,9 +958,9 @@ namespace QrDisplayFree.Class
                                 }
                                 if (Global.f.imagesize > 0)
                                 {
-                                    int num23 = Global.f.imagesize * 0x400;
-                                    int num24 = 100;
-                                    if (buffer4.Length > num23)
+                                    int maxBytes = Global.f.imagesize * 0x400;
+                                    int quality = 100;
+                                    if (buffer4.Length > maxBytes)
                                     {
                                         do
                                         {
@@ -968,17 +968,17 @@ namespace QrDisplayFree.Class
                                             {
                                                 ImageCodecInfo encoder = ImageCodecInfo.GetImageDecoders().FirstOrDefault<ImageCodecInfo>(codec => (codec.FormatID == ImageFormat.Jpeg.Guid));
                                                 EncoderParameters encoderParams = new EncoderParameters(1);
-                                                encoderParams.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long) num24);
+                                                encoderParams.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long) quality);
                                                 resized.Save(ms, encoder, encoderParams);
                                                 compressedImageBytes = ms.ToArray();
                                             }
-                                            num24 -= 5;
-                                            if (compressedImageBytes.Length <= num23)
+                                            quality -= 5;
+                                            if (compressedImageBytes.Length <= maxBytes)
                                             {
                                                 break;
                                             }
                                         }
-                                        while (num24 > 0);
+                                        while (quality > 0);
                                     }
                                     else
                                     {
@@ -1047,9 +1047,9 @@ namespace QrDisplayFree.Class
                                 }
                                 if (Global.f.imagesize > 0)
                                 {
-                                    int num35 = Global.f.imagesize * 0x400;
-                                    int num36 = 100;
-                                    if (buffer5.Length > num35)
+                                    int maxBytes = Global.f.imagesize * 0x400;
+                                    int quality = 100;
+                                    if (buffer5.Length > maxBytes)
                                     {
                                         do
                                         {
@@ -1057,17 +1057,17 @@ namespace QrDisplayFree.Class
                                             {
                                                 ImageCodecInfo encoder = ImageCodecInfo.GetImageDecoders().FirstOrDefault<ImageCodecInfo>(codec => (codec.FormatID == ImageFormat.Jpeg.Guid));
                                                 EncoderParameters encoderParams = new EncoderParameters(1);
-                                                encoderParams.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long) num36);
+                                                encoderParams.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long) quality);
                                                 resized.Save(ms, encoder, encoderParams);
                                                 compressedImageBytes = ms.ToArray();
                                             }
-                                            num36 -= 5;
-                                            if (compressedImageBytes.Length <= num35)
+                                            quality -= 5;
+                                            if (compressedImageBytes.Length <= maxBytes)
                                             {
                                                 break;
                                             }
                                         }
-                                        while (num36 > 0);
+                                        while (quality > 0);
                                     }
                                     else
                                     {
