@@ -308,14 +308,14 @@ namespace QrDisplayFree.Class
                                         // count + CR. The device learns from it how many JPEG
                                         // bytes follow.
                                         SendByte.WriteWithoutNewLine("3104QRC" + DateTime.Now.Ticks.ToString() + ":" + compressedBytes.Length.ToString() + "\r");
-                                        int num7 = 0;
-                                        string str7 = "";
+                                        int readyPolls = 0;
+                                        string reply = "";
                                         // The loop waits at most 500 polls of 10 ms, about 5
                                         // seconds, for the ready reply. It stores the last
                                         // non-blank text it saw.
                                         while (true)
                                         {
-                                            if (num7 >= 500)
+                                            if (readyPolls >= 500)
                                             {
                                                 break;
                                             }
@@ -324,7 +324,7 @@ namespace QrDisplayFree.Class
                                                 string readserialdata = Global.f.readserialdata;
                                                 if (!string.IsNullOrWhiteSpace(readserialdata))
                                                 {
-                                                    str7 = readserialdata;
+                                                    reply = readserialdata;
                                                     // The received text is matched case-insensitively
                                                     // and as a substring, so the reply can come with
                                                     // other text around it.
@@ -332,7 +332,7 @@ namespace QrDisplayFree.Class
                                                     {
                                                         // Both replies are normalised to "fived", so the
                                                         // check below passes for either.
-                                                        str7 = "fived";
+                                                        reply = "fived";
                                                         break;
                                                     }
                                                 }
@@ -344,11 +344,11 @@ namespace QrDisplayFree.Class
                                             {
                                             }
                                             Thread.Sleep(10);
-                                            num7++;
+                                            readyPolls++;
                                         }
                                         // If no ready reply came within the wait, the image is not
                                         // sent at all and the method ends quietly.
-                                        if ((str7.ToLower().ToString().Trim() == "fived") || (str7.ToLower().ToString().Trim() == "gived"))
+                                        if ((reply.ToLower().ToString().Trim() == "fived") || (reply.ToLower().ToString().Trim() == "gived"))
                                         {
                                             try
                                             {
@@ -358,20 +358,20 @@ namespace QrDisplayFree.Class
                                                 SendByte.WriteWithChunk(compressedBytes);
                                                 try
                                                 {
-                                                    int num8 = 0;
+                                                    int donePolls = 0;
                                                     // The completion wait is also about 5 seconds.
                                                     // Timing out does not block the sound command that
                                                     // follows.
                                                     while (true)
                                                     {
-                                                        if (num8 >= 500)
+                                                        if (donePolls >= 500)
                                                         {
                                                             break;
                                                         }
                                                         try
                                                         {
-                                                            string str8 = Global.f.readserialdata;
-                                                            if (!string.IsNullOrWhiteSpace(str8) && (str8.ToLower().ToString().Trim().Contains("img_done") || str8.ToLower().ToString().Trim().Contains("image_done")))
+                                                            string readserialdata = Global.f.readserialdata;
+                                                            if (!string.IsNullOrWhiteSpace(readserialdata) && (readserialdata.ToLower().ToString().Trim().Contains("img_done") || readserialdata.ToLower().ToString().Trim().Contains("image_done")))
                                                             {
                                                                 break;
                                                             }
@@ -383,7 +383,7 @@ namespace QrDisplayFree.Class
                                                         {
                                                         }
                                                         Thread.Sleep(10);
-                                                        num8++;
+                                                        donePolls++;
                                                     }
                                                 }
                                                 catch
@@ -1095,23 +1095,23 @@ namespace QrDisplayFree.Class
                                 Open(showMsg);
                                 Global.f.readserialdata = "";
                                 SendByte.WriteWithoutNewLine("3104QRC" + DateTime.Now.Ticks.ToString() + ":" + compressedImageBytes.Length.ToString() + "\r");
-                                int num37 = 0;
-                                string str20 = "";
+                                int readyPolls = 0;
+                                string reply = "";
                                 while (true)
                                 {
-                                    if (num37 >= 500)
+                                    if (readyPolls >= 500)
                                     {
                                         break;
                                     }
                                     try
                                     {
-                                        string str19 = Global.f.readserialdata;
-                                        if (!string.IsNullOrWhiteSpace(str19))
+                                        string readserialdata = Global.f.readserialdata;
+                                        if (!string.IsNullOrWhiteSpace(readserialdata))
                                         {
-                                            str20 = str19;
-                                            if (str19.ToLower().ToString().Trim().Contains("fived") || str19.ToLower().ToString().Trim().Contains("gived"))
+                                            reply = readserialdata;
+                                            if (readserialdata.ToLower().ToString().Trim().Contains("fived") || readserialdata.ToLower().ToString().Trim().Contains("gived"))
                                             {
-                                                str20 = "fived";
+                                                reply = "fived";
                                                 break;
                                             }
                                         }
@@ -1123,11 +1123,11 @@ namespace QrDisplayFree.Class
                                     {
                                     }
                                     Thread.Sleep(10);
-                                    num37++;
+                                    readyPolls++;
                                 }
                                 // Without a ready reply within about 5 seconds, the image is not
                                 // sent.
-                                if ((str20.ToLower().ToString().Trim() == "fived") || (str20.ToLower().ToString().Trim() == "gived"))
+                                if ((reply.ToLower().ToString().Trim() == "fived") || (reply.ToLower().ToString().Trim() == "gived"))
                                 {
                                     try
                                     {
@@ -1135,17 +1135,17 @@ namespace QrDisplayFree.Class
                                         SendByte.WriteWithChunk(compressedImageBytes);
                                         try
                                         {
-                                            int num38 = 0;
+                                            int donePolls = 0;
                                             while (true)
                                             {
-                                                if (num38 >= 500)
+                                                if (donePolls >= 500)
                                                 {
                                                     break;
                                                 }
                                                 try
                                                 {
-                                                    string str21 = Global.f.readserialdata;
-                                                    if (!string.IsNullOrWhiteSpace(str21) && (str21.ToLower().ToString().Trim().Contains("img_done") || str21.ToLower().ToString().Trim().Contains("image_done")))
+                                                    string readserialdata = Global.f.readserialdata;
+                                                    if (!string.IsNullOrWhiteSpace(readserialdata) && (readserialdata.ToLower().ToString().Trim().Contains("img_done") || readserialdata.ToLower().ToString().Trim().Contains("image_done")))
                                                     {
                                                         break;
                                                     }
@@ -1157,7 +1157,7 @@ namespace QrDisplayFree.Class
                                                 {
                                                 }
                                                 Thread.Sleep(10);
-                                                num38++;
+                                                donePolls++;
                                             }
                                         }
                                         catch
