@@ -688,7 +688,7 @@ namespace QrDisplayFree.Class
                             catch
                             {
                             }
-                            string str = "";
+                            string filename = "";
                             // The background is picked from this folder. A missing folder makes
                             // GetFiles throw, which ends in the outer catch.
                             string path = Transaction.resource_folder + @"image_files\backgrounds_wifi";
@@ -704,18 +704,18 @@ namespace QrDisplayFree.Class
                                 // picked uniformly. An empty folder falls back to the default
                                 // image.
                                 Random random = new Random();
-                                str = source[random.Next(source.Length)];
+                                filename = source[random.Next(source.Length)];
                             }
                             else
                             {
-                                str = Transaction.resource_folder + @"image_files\defualt_size_320_480_wifi.jpg";
+                                filename = Transaction.resource_folder + @"image_files\defualt_size_320_480_wifi.jpg";
                             }
-                            if (string.IsNullOrWhiteSpace(str))
+                            if (string.IsNullOrWhiteSpace(filename))
                             {
-                                str = Transaction.resource_folder + @"image_files\defualt_size_320_480_wifi.jpg";
+                                filename = Transaction.resource_folder + @"image_files\defualt_size_320_480_wifi.jpg";
                             }
                             // The chosen file is released once the frame is copied from it.
-                            Bitmap bitmap5 = (Bitmap) Image.FromFile(str);
+                            Bitmap bitmap5 = (Bitmap) Image.FromFile(filename);
                             // The "wifi" type uses a landscape 800x480 frame and the "Arduino" API
                             // address.
                             resized = new Bitmap(bitmap5, new Size(800, 480));
@@ -806,7 +806,7 @@ namespace QrDisplayFree.Class
                             catch
                             {
                             }
-                            string str10 = "";
+                            string filename = "";
                             string path = Transaction.resource_folder + @"image_files\backgrounds_wifi";
                             var imageExtensions = Global.f.imageExtensions;
                             string[] files = Directory.GetFiles(path, "*.*")
@@ -815,17 +815,17 @@ namespace QrDisplayFree.Class
                             if (files.Length != 0)
                             {
                                 Random random3 = new Random();
-                                str10 = files[random3.Next(files.Length)];
+                                filename = files[random3.Next(files.Length)];
                             }
                             else
                             {
-                                str10 = Transaction.resource_folder + @"image_files\defualt_size_320_480_wifi.jpg";
+                                filename = Transaction.resource_folder + @"image_files\defualt_size_320_480_wifi.jpg";
                             }
-                            if (string.IsNullOrWhiteSpace(str10))
+                            if (string.IsNullOrWhiteSpace(filename))
                             {
-                                str10 = Transaction.resource_folder + @"image_files\defualt_size_320_480_wifi.jpg";
+                                filename = Transaction.resource_folder + @"image_files\defualt_size_320_480_wifi.jpg";
                             }
-                            Bitmap bitmap7 = (Bitmap) Image.FromFile(str10);
+                            Bitmap bitmap7 = (Bitmap) Image.FromFile(filename);
                             // The "wifi_jpg" type uses a portrait 480x800 frame.
                             resized = new Bitmap(bitmap7, new Size(480, 800));
                             new Bitmap(bitmap7, new Size(480, 800));
@@ -918,26 +918,26 @@ namespace QrDisplayFree.Class
                                 catch
                                 {
                                 }
-                                string str14 = "";
+                                string filename = "";
                                 string path = Transaction.resource_folder + @"image_files\backgrounds_wifi";
                                 var imageExtensions = Global.f.imageExtensions;
-                                string[] strArray10 = Directory.GetFiles(path, "*.*")
+                                string[] files = Directory.GetFiles(path, "*.*")
                                     .Where(s => imageExtensions.Contains(Path.GetExtension(s).ToUpperInvariant()))
                                     .ToArray<string>();
-                                if (strArray10.Length != 0)
+                                if (files.Length != 0)
                                 {
                                     Random random4 = new Random();
-                                    str14 = strArray10[random4.Next(strArray10.Length)];
+                                    filename = files[random4.Next(files.Length)];
                                 }
                                 else
                                 {
-                                    str14 = Transaction.resource_folder + @"image_files\defualt_size_320_480_wifi.jpg";
+                                    filename = Transaction.resource_folder + @"image_files\defualt_size_320_480_wifi.jpg";
                                 }
-                                if (string.IsNullOrWhiteSpace(str14))
+                                if (string.IsNullOrWhiteSpace(filename))
                                 {
-                                    str14 = Transaction.resource_folder + @"image_files\defualt_size_320_480_wifi.jpg";
+                                    filename = Transaction.resource_folder + @"image_files\defualt_size_320_480_wifi.jpg";
                                 }
-                                Bitmap bitmap9 = (Bitmap) Image.FromFile(str14);
+                                Bitmap bitmap9 = (Bitmap) Image.FromFile(filename);
                                 resized = new Bitmap(bitmap9, new Size(800, 480));
                                 new Bitmap(bitmap9, new Size(800, 480));
                                 bitmap9.Dispose();
@@ -1010,13 +1010,13 @@ namespace QrDisplayFree.Class
                                 string filename = "";
                                 string path = Transaction.resource_folder + @"image_files\backgrounds_wifi";
                                 var imageExtensions = Global.f.imageExtensions;
-                                string[] strArray20 = Directory.GetFiles(path, "*.*")
+                                string[] files = Directory.GetFiles(path, "*.*")
                                     .Where(s => imageExtensions.Contains(Path.GetExtension(s).ToUpperInvariant()))
                                     .ToArray<string>();
-                                if (strArray20.Length != 0)
+                                if (files.Length != 0)
                                 {
                                     Random random8 = new Random();
-                                    filename = strArray20[random8.Next(strArray20.Length)];
+                                    filename = files[random8.Next(files.Length)];
                                 }
                                 else
                                 {
