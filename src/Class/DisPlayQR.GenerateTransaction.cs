@@ -6,7 +6,6 @@ using System.Drawing.Imaging;
 using System.IO.Ports;
 using System.Linq;
 using System.Net;
-using System.Runtime.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
@@ -28,7 +27,6 @@ namespace QrDisplayFree.Class
 {
     public partial class DisPlayQR
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string GenerateTransaction(string amount, string orderid, string invoiceid, string mnoid, string qrcode_id, bool showMsg)
         {
             // Serialises whole calls, because the cached background streams, Transaction.font, the

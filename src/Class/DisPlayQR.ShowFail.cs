@@ -17,7 +17,6 @@ namespace QrDisplayFree.Class
 {
     public partial class DisPlayQR
     {
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void ShowFail(string amount, string orderid, string invoiceid, string mnoid, string qrcode_id, string bankrrn, bool showMsg)
         {
             // Holding this lock serialises every screen update that uses the same lock object.

@@ -11,7 +11,6 @@ using System.Threading;
 namespace QrDisplayFree.Class {
     public partial class DisPlayQR {
         // 2025-01-19 prevent threading slow downs, use lock
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void WelcomeString(bool showMsg, bool setMode = false, bool isPortrait = false) {
 
             // Every call runs under f.lockscreen, so only one welcome update runs at a time. The
