@@ -38,7 +38,7 @@ namespace QrDisplayFree.Class
                 // for example, "ST" + "14093015" + "1234" = "ST140930151234". When checkVpa
                 // passes, this is overwritten with the payment string.
                 string ReturnTxnID = "ST" + DateTime.Now.ToString("ddHHmmssffff");
-                Size szbhim;
+                Size szBackground;
                 Size szAmount;
                 Image imgqror = null;
                 Image imgfinal = null;
@@ -189,14 +189,14 @@ namespace QrDisplayFree.Class
                                     // leaves just "₹ ".
                                     amount = "₹ " + Regex.Match(amount, @"\d+(\.\d+)?").Value;
                                     szAmount = TextRenderer.MeasureText(amount, Transaction.font);
-                                    szbhim = imgfinal.Size;
+                                    szBackground = imgfinal.Size;
                                     
                                     // The currency image and the text are centred as one unit. On
                                     // a 480 px background, with text 200 px wide and a 30 px
                                     // image, the image is drawn at x = (480 - 200 - 30) / 2 + 8 =
                                     // 133 and the text at x = (480 - 200 + 30) / 2 = 155.
-                                    graphic.DrawImage(imgcurrency, (szbhim.Width - szAmount.Width - imgcurrency.Width) / 2+8, 73, imgcurrency.Width, imgcurrency.Height);
-                                    graphic.DrawString(amount, Transaction.font, Brushes.Black, (szbhim.Width - szAmount.Width + imgcurrency.Width) / 2, 73);
+                                    graphic.DrawImage(imgcurrency, (szBackground.Width - szAmount.Width - imgcurrency.Width) / 2+8, 73, imgcurrency.Width, imgcurrency.Height);
+                                    graphic.DrawString(amount, Transaction.font, Brushes.Black, (szBackground.Width - szAmount.Width + imgcurrency.Width) / 2, 73);
                                     // mnoid is drawn at a fixed top-left spot whether or not a
                                     // currency image is present.
                                     graphic.DrawString(mnoid, new Font("Microsoft Sans Serif", 14), Brushes.Black, 10, 150);
@@ -205,11 +205,11 @@ namespace QrDisplayFree.Class
                                 {
                                     amount = checkTransaction + Regex.Match(amount, @"\d+(\.\d+)?").Value;
                                     szAmount = TextRenderer.MeasureText(amount, Transaction.font);
-                                    szbhim = imgfinal.Size;
+                                    szBackground = imgfinal.Size;
 
                                     // With no currency image the text alone is centred. For
                                     // example, 200 px of text on 480 px gives x = 140.
-                                    graphic.DrawString(amount, Transaction.font, Brushes.Black, (szbhim.Width - szAmount.Width) / 2, 73);
+                                    graphic.DrawString(amount, Transaction.font, Brushes.Black, (szBackground.Width - szAmount.Width) / 2, 73);
                                     graphic.DrawString(mnoid, new Font("Microsoft Sans Serif", 14), Brushes.Black, 10, 150);
                                 }
                                 // Type "101" goes to a 240x320 RGB565 device in the else part. All
@@ -709,17 +709,17 @@ namespace QrDisplayFree.Class
                                         {
                                             for (int i = 0; i < Global.f.chunk.Length; i++)
                                             {
-                                                string[] array = Global.f.chunk[i].Split(',');
-                                                if ((array.Length) >= 3)
+                                                string[] fields = Global.f.chunk[i].Split(',');
+                                                if ((fields.Length) >= 3)
                                                 {
-                                                    string[] v = array[0].ToString().Split('-');
-                                                    if ((v.Length) >= 2)
+                                                    string[] range = fields[0].ToString().Split('-');
+                                                    if ((range.Length) >= 2)
                                                     {
                                                         // The range check is inclusive at both ends.
-                                                        if (ResizedByteImage.Length >= Convert.ToInt32(v[0]) && ResizedByteImage.Length <= Convert.ToInt32(v[1]))
+                                                        if (ResizedByteImage.Length >= Convert.ToInt32(range[0]) && ResizedByteImage.Length <= Convert.ToInt32(range[1]))
                                                         {
-                                                            delayinsec = Convert.ToInt32(Convert.ToDouble(array[1].ToString()) * 1000);
-                                                            RectangleY = Convert.ToInt32(array[2].ToString());
+                                                            delayinsec = Convert.ToInt32(Convert.ToDouble(fields[1].ToString()) * 1000);
+                                                            RectangleY = Convert.ToInt32(fields[2].ToString());
                                                             break;
                                                         }
                                                     }
@@ -893,7 +893,7 @@ namespace QrDisplayFree.Class
                                     var f3 = new Font("Microsoft Sans Serif", 14);
                                     // The text colour comes from the configured r, g, b values.
                                     var b1 = new SolidBrush(Color.FromArgb(Global.f.r, Global.f.g, Global.f.b));
-                                    szbhim = imgfinal.Size;
+                                    szBackground = imgfinal.Size;
                                     // Both lines are centred in the same 320 px column. For
                                     // example, text 150 px wide gives x = (320 - 150) / 2 + 480 =
                                     // 565.
@@ -1096,7 +1096,7 @@ namespace QrDisplayFree.Class
                                     var f2 = Transaction.font;
                                     var f3 = new Font("Microsoft Sans Serif", 14);
                                     var b1 = new SolidBrush(Color.FromArgb(Global.f.r, Global.f.g, Global.f.b));
-                                    szbhim = imgfinal.Size;
+                                    szBackground = imgfinal.Size;
                                     // The text sits in a 140 px column starting at x = 280, beside
                                     // the QR. For example, text 100 px wide gives x = (140 - 100)
                                     // / 2 + 280 = 300.
@@ -1285,7 +1285,7 @@ namespace QrDisplayFree.Class
                                         var f2 = Transaction.font;
                                         var f3 = new Font("Microsoft Sans Serif", 14);
                                         var b1 = new SolidBrush(Color.FromArgb(Global.f.r, Global.f.g, Global.f.b));
-                                        szbhim = imgfinal.Size;
+                                        szBackground = imgfinal.Size;
                                         graphic.DrawString("Scan to Pay", f2, b1, (320 - szAmtTxt.Width) / 2 + 480, 23);
                                         graphic.DrawString(amount, f2, b1, (320 - szAmount.Width) / 2 + 480, 73);
 
@@ -1452,7 +1452,7 @@ namespace QrDisplayFree.Class
                                         var f2 = Transaction.font;
                                         var f3 = new Font("Microsoft Sans Serif", 14);
                                         var b1 = new SolidBrush(Color.FromArgb(Global.f.r, Global.f.g, Global.f.b));
-                                        szbhim = imgfinal.Size;
+                                        szBackground = imgfinal.Size;
                                         graphic.DrawString("Scan to Pay", f2, b1, (140 - szAmtTxt.Width) / 2 + 280, 120);
                                         graphic.DrawString(amount, f2, b1, (140 - szAmount.Width) / 2 + 280, 170);
 
