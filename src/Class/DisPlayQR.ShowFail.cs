@@ -34,9 +34,9 @@ namespace QrDisplayFree.Class
                 amount = amount.Trim();
                 bankrrn = bankrrn.Trim();
                 Size siz;
-                Image image1 = null;
+                Image background = null;
                 Image image2 = null;
-                Image image3 = null;
+                Image failIcon = null;
                 Graphics g = null;
                 string currencysymbol = "";
                 try
@@ -70,15 +70,15 @@ namespace QrDisplayFree.Class
                             // fail.jpg is the background that is always needed. If it is missing,
                             // FromFile throws and the outer catch shows or logs the message.
                             // fail.png is optional.
-                            image1 = Image.FromFile(Transaction.resource_folder + "fail.jpg");
-                            g = Graphics.FromImage(image1);
+                            background = Image.FromFile(Transaction.resource_folder + "fail.jpg");
+                            g = Graphics.FromImage(background);
                             if (File.Exists(Transaction.resource_folder + "fail.png"))
                             {
-                                image3 = Image.FromFile(Transaction.resource_folder + "fail.png");
+                                failIcon = Image.FromFile(Transaction.resource_folder + "fail.png");
                             }
 
                             Transaction.font = new Font("HelveticaNeue-Medium", (float)36, FontStyle.Bold, GraphicsUnit.Pixel);
-                            if (image3 != null)
+                            if (failIcon != null)
                             {
                                 // Only the leading numeric part of the amount is kept, prefixed
                                 // with a minus sign when the icon is present. For example,
@@ -92,18 +92,18 @@ namespace QrDisplayFree.Class
                                 // centring stays right. If the font changes here, the DrawString
                                 // calls below must change with it.
                                 Size textSize = TextRenderer.MeasureText(amount, Transaction.font);
-                                siz = image1.Size;
+                                siz = background.Size;
                                 // The icon and the amount text are centred as one unit, and the
                                 // icon is nudged 4 px right. For example, with a 320 px wide
                                 // background, 120 px of text and a 40 px icon, the icon goes at
                                 // (320-120-40)/2+4 = 84. The text goes at (320-120+40)/2 = 120.
                                 // Both sit on the y = 230 row.
-                                g.DrawImage(image3, (siz.Width - textSize.Width - image3.Width) / 2 + 4, 230, image3.Width, image3.Height);
+                                g.DrawImage(failIcon, (siz.Width - textSize.Width - failIcon.Width) / 2 + 4, 230, failIcon.Width, failIcon.Height);
 
                                 var f3 = Transaction.font;
                                 var b1 = Brushes.Black;
-                                siz = image1.Size;
-                                g.DrawString(amount, f3, b1, (float)((siz.Width - textSize.Width + image3.Width) / 2), 230);
+                                siz = background.Size;
+                                g.DrawString(amount, f3, b1, (float)((siz.Width - textSize.Width + failIcon.Width) / 2), 230);
 
 
                                 var f4 = new Font("HelveticaNeue-Medium", (float)5);
@@ -123,7 +123,7 @@ namespace QrDisplayFree.Class
 
                                 var f3 = Transaction.font;
                                 var b1 = Brushes.Black;
-                                siz = image1.Size;
+                                siz = background.Size;
                                 g.DrawString(amount, f3, b1, (float)((siz.Width - textSize.Width) / 2), 230);
 
                                 var f4 = new Font("HelveticaNeue-Medium", (float)5);
@@ -134,9 +134,9 @@ namespace QrDisplayFree.Class
                             // branch. All other drawn types use 320x480.
                             if (Global.f.displayType.Trim().ToLower() != "wificallfile")
                             {
-                                Bitmap bitmap = (Bitmap)image1;
-                                // The bitmap is rescaled into a new bitmap independent of image1.
-                                // This lets the finally block dispose image1 while the preview
+                                Bitmap bitmap = (Bitmap)background;
+                                // The bitmap is rescaled into a new bitmap independent of background.
+                                // This lets the finally block dispose background while the preview
                                 // still shows this copy.
                                 Bitmap bitmap320x480 = new Bitmap(bitmap, new Size(
                                             320, 480));
@@ -626,14 +626,14 @@ namespace QrDisplayFree.Class
                                                         // psydelayend to 100. The first matching rule wins.
                                                         // A malformed rule throws, and the catch leaves the
                                                         // defaults in place.
-                                                        var arr = Global.f.chunk[i].Split(',');
-                                                        if (arr.Length >= 3)
+                                                        var fields = Global.f.chunk[i].Split(',');
+                                                        if (fields.Length >= 3)
                                                         {//94000-94999
-                                                            var arr1 = arr[0].ToString().Split('-');
-                                                            if (arr1.Length >= 2 && Convert.ToInt32(arr1[0]) <= compressedSlip.Length && Convert.ToInt32(arr1[1]) >= compressedSlip.Length)
+                                                            var range = fields[0].ToString().Split('-');
+                                                            if (range.Length >= 2 && Convert.ToInt32(range[0]) <= compressedSlip.Length && Convert.ToInt32(range[1]) >= compressedSlip.Length)
                                                             {
-                                                                psydelay = Convert.ToInt32(Convert.ToDouble(arr[1].ToString()) * 1000);//0.2
-                                                                psydelayend = Convert.ToInt32(arr[2].ToString());//100
+                                                                psydelay = Convert.ToInt32(Convert.ToDouble(fields[1].ToString()) * 1000);//0.2
+                                                                psydelayend = Convert.ToInt32(fields[2].ToString());//100
                                                                 break;
                                                             }
                                                         }
@@ -679,7 +679,7 @@ namespace QrDisplayFree.Class
                             else
                             {
                                 //240x320
-                                Bitmap bitmap = (Bitmap)image1;
+                                Bitmap bitmap = (Bitmap)background;
                                 Bitmap bitmap240x320 = new Bitmap(bitmap, new Size(
                                             240, 320));
 
@@ -738,21 +738,20 @@ namespace QrDisplayFree.Class
 
 
                                 var image = (Bitmap)Image.FromFile(filename);
-                                // This type sends a landscape 800x480 image. The "480x800"
-                                // variable name does not match the size used here.
+                                // This type sends a landscape 800x480 image.
                                 Size newSize = new Size(800, 480);
-                                Bitmap bitmap480x800 = new Bitmap(image, newSize);
+                                Bitmap bitmap800x480 = new Bitmap(image, newSize);
                                 Bitmap bitmaporginal = new Bitmap(image, newSize);
                                 image.Dispose();
 
 
 
-                                try { Global.mainform.pictureBox1.Invoke((Action)(() => Global.mainform.pictureBox1.Image = bitmap480x800)); } catch { }
+                                try { Global.mainform.pictureBox1.Invoke((Action)(() => Global.mainform.pictureBox1.Image = bitmap800x480)); } catch { }
 
                                 byte[] bytes;
                                 using (var ms = new MemoryStream())
                                 {
-                                    bitmap480x800.Save(ms, ImageFormat.Jpeg);
+                                    bitmap800x480.Save(ms, ImageFormat.Jpeg);
                                     bytes = ms.ToArray();
 
                                 }
@@ -772,7 +771,7 @@ namespace QrDisplayFree.Class
                                                 System.Drawing.Imaging.ImageCodecInfo jpegCodec = ImageCodecInfo.GetImageDecoders().FirstOrDefault(codec => codec.FormatID == ImageFormat.Jpeg.Guid);
                                                 System.Drawing.Imaging.EncoderParameters encoderParams = new System.Drawing.Imaging.EncoderParameters(1);
                                                 encoderParams.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)quality);
-                                                bitmap480x800.Save(outStream, jpegCodec, encoderParams);
+                                                bitmap800x480.Save(outStream, jpegCodec, encoderParams);
                                                 compressedImageBytes = outStream.ToArray();
                                             }
 
@@ -963,16 +962,16 @@ namespace QrDisplayFree.Class
 
                                     var image = (Bitmap)Image.FromFile(filename);
                                     Size newSize = new Size(800, 480);
-                                    Bitmap bitmap480x800 = new Bitmap(image, newSize);
+                                    Bitmap bitmap800x480 = new Bitmap(image, newSize);
                                     Bitmap bitmaporginal = new Bitmap(image, newSize);
                                     image.Dispose();
 
-                                    try { Global.mainform.pictureBox1.Invoke((Action)(() => Global.mainform.pictureBox1.Image = bitmap480x800)); } catch { }
+                                    try { Global.mainform.pictureBox1.Invoke((Action)(() => Global.mainform.pictureBox1.Image = bitmap800x480)); } catch { }
 
                                     byte[] bytes;
                                     using (var ms = new MemoryStream())
                                     {
-                                        bitmap480x800.Save(ms, ImageFormat.Jpeg);
+                                        bitmap800x480.Save(ms, ImageFormat.Jpeg);
                                         bytes = ms.ToArray();
 
                                     }
@@ -992,7 +991,7 @@ namespace QrDisplayFree.Class
                                                     System.Drawing.Imaging.ImageCodecInfo jpegCodec = ImageCodecInfo.GetImageDecoders().FirstOrDefault(codec => codec.FormatID == ImageFormat.Jpeg.Guid);
                                                     System.Drawing.Imaging.EncoderParameters encoderParams = new System.Drawing.Imaging.EncoderParameters(1);
                                                     encoderParams.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)quality);
-                                                    bitmap480x800.Save(outStream, jpegCodec, encoderParams);
+                                                    bitmap800x480.Save(outStream, jpegCodec, encoderParams);
                                                     compressedImageBytes = outStream.ToArray();
                                                 }
 
@@ -1240,17 +1239,17 @@ namespace QrDisplayFree.Class
                         // Only the drawing surface and its source images are disposed here. The
                         // rescaled bitmaps stay alive for the preview control. The receipt images
                         // opened in the API branches are not covered by this block.
-                        if (image1 != null)
+                        if (background != null)
                         {
-                            image1.Dispose();
+                            background.Dispose();
                         }
                         if (g != null)
                         {
                             g.Dispose();
                         }
-                        if (image3 != null)
+                        if (failIcon != null)
                         {
-                            image3.Dispose();
+                            failIcon.Dispose();
                         }
                         if (image2 != null)
                         {
