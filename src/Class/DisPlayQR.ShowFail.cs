@@ -77,7 +77,7 @@ namespace QrDisplayFree.Class
                                 failIcon = Image.FromFile(Transaction.resource_folder + "fail.png");
                             }
 
-                            Transaction.font = new Font("HelveticaNeue-Medium", (float)36, FontStyle.Bold, GraphicsUnit.Pixel);
+                            Transaction.font = new Font("HelveticaNeue-Medium", 36, FontStyle.Bold, GraphicsUnit.Pixel);
                             if (failIcon != null)
                             {
                                 // Only the leading numeric part of the amount is kept, prefixed
@@ -103,13 +103,13 @@ namespace QrDisplayFree.Class
                                 var f3 = Transaction.font;
                                 var b1 = Brushes.Black;
                                 siz = background.Size;
-                                g.DrawString(amount, f3, b1, (float)((siz.Width - textSize.Width + failIcon.Width) / 2), 230);
+                                g.DrawString(amount, f3, b1, (siz.Width - textSize.Width + failIcon.Width) / 2, 230);
 
 
-                                var f4 = new Font("HelveticaNeue-Medium", (float)5);
+                                var f4 = new Font("HelveticaNeue-Medium", 5);
                                 // The bank reference is drawn very small at a fixed left margin of
                                 // 10 px, below the amount row.
-                                g.DrawString(bankrrn, f4, b1, (float)(10), 280);
+                                g.DrawString(bankrrn, f4, b1, 10, 280);
                             }
                             else
                             {
@@ -124,10 +124,10 @@ namespace QrDisplayFree.Class
                                 var f3 = Transaction.font;
                                 var b1 = Brushes.Black;
                                 siz = background.Size;
-                                g.DrawString(amount, f3, b1, (float)((siz.Width - textSize.Width) / 2), 230);
+                                g.DrawString(amount, f3, b1, (siz.Width - textSize.Width) / 2, 230);
 
-                                var f4 = new Font("HelveticaNeue-Medium", (float)5);
-                                g.DrawString(bankrrn, f4, b1, (float)(10), 280);
+                                var f4 = new Font("HelveticaNeue-Medium", 5);
+                                g.DrawString(bankrrn, f4, b1, 10, 280);
                             }
 
                             // The "wificallfile" type takes the 240x320 RGB565 path in the else
@@ -198,7 +198,7 @@ namespace QrDisplayFree.Class
                                                 {
                                                     System.Drawing.Imaging.ImageCodecInfo jpegCodec = ImageCodecInfo.GetImageDecoders().FirstOrDefault(codec => codec.FormatID == ImageFormat.Jpeg.Guid);
                                                     System.Drawing.Imaging.EncoderParameters encoderParams = new System.Drawing.Imaging.EncoderParameters(1);
-                                                    encoderParams.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)quality);
+                                                    encoderParams.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, quality);
                                                     bitmaporginal.Save(outStream, jpegCodec, encoderParams);
                                                     compressedImageBytes = outStream.ToArray();
                                                 }
@@ -278,7 +278,7 @@ namespace QrDisplayFree.Class
                                                 {
                                                     System.Drawing.Imaging.ImageCodecInfo jpegCodec = ImageCodecInfo.GetImageDecoders().FirstOrDefault(codec => codec.FormatID == ImageFormat.Jpeg.Guid);
                                                     System.Drawing.Imaging.EncoderParameters encoderParams = new System.Drawing.Imaging.EncoderParameters(1);
-                                                    encoderParams.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)quality);
+                                                    encoderParams.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, quality);
                                                     bitmaporginal.Save(outStream, jpegCodec, encoderParams);
                                                     compressedImageBytes = outStream.ToArray();
                                                 }
@@ -770,7 +770,7 @@ namespace QrDisplayFree.Class
                                             {
                                                 System.Drawing.Imaging.ImageCodecInfo jpegCodec = ImageCodecInfo.GetImageDecoders().FirstOrDefault(codec => codec.FormatID == ImageFormat.Jpeg.Guid);
                                                 System.Drawing.Imaging.EncoderParameters encoderParams = new System.Drawing.Imaging.EncoderParameters(1);
-                                                encoderParams.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)quality);
+                                                encoderParams.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, quality);
                                                 bitmap800x480.Save(outStream, jpegCodec, encoderParams);
                                                 compressedImageBytes = outStream.ToArray();
                                             }
@@ -880,7 +880,7 @@ namespace QrDisplayFree.Class
                                             {
                                                 System.Drawing.Imaging.ImageCodecInfo jpegCodec = ImageCodecInfo.GetImageDecoders().FirstOrDefault(codec => codec.FormatID == ImageFormat.Jpeg.Guid);
                                                 System.Drawing.Imaging.EncoderParameters encoderParams = new System.Drawing.Imaging.EncoderParameters(1);
-                                                encoderParams.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)quality);
+                                                encoderParams.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, quality);
                                                 bitmap480x800.Save(outStream, jpegCodec, encoderParams);
                                                 compressedImageBytes = outStream.ToArray();
                                             }
@@ -990,7 +990,7 @@ namespace QrDisplayFree.Class
                                                 {
                                                     System.Drawing.Imaging.ImageCodecInfo jpegCodec = ImageCodecInfo.GetImageDecoders().FirstOrDefault(codec => codec.FormatID == ImageFormat.Jpeg.Guid);
                                                     System.Drawing.Imaging.EncoderParameters encoderParams = new System.Drawing.Imaging.EncoderParameters(1);
-                                                    encoderParams.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)quality);
+                                                    encoderParams.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, quality);
                                                     bitmap800x480.Save(outStream, jpegCodec, encoderParams);
                                                     compressedImageBytes = outStream.ToArray();
                                                 }
@@ -1071,7 +1071,7 @@ namespace QrDisplayFree.Class
                                                 {
                                                     System.Drawing.Imaging.ImageCodecInfo jpegCodec = ImageCodecInfo.GetImageDecoders().FirstOrDefault(codec => codec.FormatID == ImageFormat.Jpeg.Guid);
                                                     System.Drawing.Imaging.EncoderParameters encoderParams = new System.Drawing.Imaging.EncoderParameters(1);
-                                                    encoderParams.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)quality);
+                                                    encoderParams.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, quality);
                                                     bitmap480x800.Save(outStream, jpegCodec, encoderParams);
                                                     compressedImageBytes = outStream.ToArray();
                                                 }
