@@ -217,7 +217,7 @@ namespace QrDisplayFree.Class {
 
                                     bool trs1 = true;
                                     int loopr = 0;
-                                    string readehex = "";
+                                    string headerReply = "";
                                     // This waits for the device to answer "ok" or "startdata",
                                     // checking every 10 ms up to 500 times. That is at least 5
                                     // seconds before it gives up.
@@ -231,11 +231,11 @@ namespace QrDisplayFree.Class {
                                             // a port close are ignored and the wait goes on.
                                             string xp = QrDisplayFree.Global.f.readserialdata;
                                             if (!string.IsNullOrWhiteSpace(xp)) {
-                                                readehex = xp;
+                                                headerReply = xp;
                                                 if (xp.ToLower().ToString().Trim().Contains("ok") || xp.ToLower().ToString().Trim().Contains("startdata")) {
                                                     // Any reply containing "ok" or "startdata" is
                                                     // normalized to "startdata" for the check below.
-                                                    readehex = "startdata";
+                                                    headerReply = "startdata";
                                                     break;
                                                 }
                                             }
@@ -245,9 +245,9 @@ namespace QrDisplayFree.Class {
                                     }
 
                                     // The body is only sent after a real acknowledgement. On
-                                    // timeout, readehex is either empty or the last reply that
+                                    // timeout, headerReply is either empty or the last reply that
                                     // held neither word, so the image is skipped without an error.
-                                    if (readehex.ToLower().ToString().Trim() == "ok" || readehex.ToLower().ToString().Trim() == "startdata") {
+                                    if (headerReply.ToLower().ToString().Trim() == "ok" || headerReply.ToLower().ToString().Trim() == "startdata") {
                                         try {
                                             // The buffer is cleared again, so the header's "ok" is
                                             // not taken as the end-of-data reply.
@@ -931,7 +931,7 @@ namespace QrDisplayFree.Class {
 
                                 bool trs1 = true;
                                 int loopr = 0;
-                                string readehex = "";
+                                string headerReply = "";
                                 while (trs1) {
                                     if (loopr >= 500) {
                                         break;
@@ -939,9 +939,9 @@ namespace QrDisplayFree.Class {
                                     try {
                                         string xp = QrDisplayFree.Global.f.readserialdata;
                                         if (!string.IsNullOrWhiteSpace(xp)) {
-                                            readehex = xp;
+                                            headerReply = xp;
                                             if (xp.ToLower().ToString().Trim().Contains("ok") || xp.ToLower().ToString().Trim().Contains("startdata")) {
-                                                readehex = "startdata";
+                                                headerReply = "startdata";
                                                 break;
                                             }
                                         }
@@ -952,7 +952,7 @@ namespace QrDisplayFree.Class {
 
                                 // The body is sent only after an acknowledgement. A timed-out
                                 // header quietly skips both the image and the audio.
-                                if (readehex.ToLower().ToString().Trim() == "ok" || readehex.ToLower().ToString().Trim() == "startdata") {
+                                if (headerReply.ToLower().ToString().Trim() == "ok" || headerReply.ToLower().ToString().Trim() == "startdata") {
                                     try {
                                         QrDisplayFree.Global.f.readserialdata = "";
                                         SendByte.WriteWithChunk(compressedImageBytes);
