@@ -13,7 +13,6 @@ namespace QrDisplayFree
 {
     public partial class MainModule
     {
-        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public string checkRegexBlock(string grammarMsg)
         {
             dynamic result = "";

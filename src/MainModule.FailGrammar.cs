@@ -4,7 +4,6 @@ using System.Data.SQLite;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Linq.Expressions;
-using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Windows.Forms;
@@ -14,7 +13,6 @@ namespace QrDisplayFree
 {
     public partial class MainModule
     {
-        [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public string checkRegexFail(string grammarMsg)
         {
             object result = "";

@@ -13,7 +13,6 @@ namespace QrDisplayFree
 {
     public partial class MainModule
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void ReadShopName()
         {
             try
@@ -28,7 +27,6 @@ namespace QrDisplayFree
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void ReadAndroidApi()
         {
             try
@@ -43,7 +41,6 @@ namespace QrDisplayFree
 
         public string paramsstr;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Readparamsstr()
         {
             try
@@ -58,7 +55,6 @@ namespace QrDisplayFree
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void ReadwifijpgApi()
         {
             try
@@ -77,7 +73,6 @@ namespace QrDisplayFree
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void ReadwifijpgApi1()
         {
             try
@@ -96,7 +91,6 @@ namespace QrDisplayFree
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void ReadGrammar()
         {
             try
@@ -205,19 +199,16 @@ namespace QrDisplayFree
             return strReturn;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Connect()
         {
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string Rep(string s)
         {
             // Every double quote becomes the literal text "dbnewline". A null s throws.
             return s.Replace("\"", "dbnewline");
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void readIPFromFile()
         {
             try
@@ -245,7 +236,6 @@ namespace QrDisplayFree
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string Add91(string mobno)
         {
             string str = null;
@@ -267,7 +257,6 @@ namespace QrDisplayFree
             return str1;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool fileexist(string f)
         {
             FileInfo fi = new FileInfo(f);
@@ -281,7 +270,6 @@ namespace QrDisplayFree
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void WriteToFile(string str, string filename)
         {
             try
@@ -300,7 +288,6 @@ namespace QrDisplayFree
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ReadFromFile(string filename)
         {
             string str = "";

@@ -15,7 +15,6 @@ using System.Dynamic;
 
 
 using System.Security.Cryptography;
-using System.Runtime.CompilerServices;
 using uPLibrary.Networking.M2Mqtt;
 
 namespace QrDisplayFree
@@ -27,7 +26,6 @@ namespace QrDisplayFree
         /// <summary>
         /// 檢查成功
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string checkRegexSuccess(string grammarMsg)
         {
             // The result is a plain string: "Success" or "Fail", then five "Name:value" lines

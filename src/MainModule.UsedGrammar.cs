@@ -2,14 +2,12 @@ using Microsoft.VisualBasic.CompilerServices;
 using System;
 using System.Drawing.Imaging;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 
 namespace QrDisplayFree
 {
     public partial class MainModule
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string checkRegexUsed(string grammarMsg)
         {
             // This is declared dynamic but only ever holds strings, and the += steps are string

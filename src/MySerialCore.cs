@@ -13,7 +13,7 @@ namespace QrDisplayFree
         public static string mid = "";
         public static int debugMode;
         public static string path = "", AppCap = "";
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public static void GetSettings(string portName, int baudRate, bool showmsg)
+        public static void GetSettings(string portName, int baudRate, bool showmsg)
         {
             try
             {
@@ -67,7 +67,7 @@ namespace QrDisplayFree
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] private static void ComSerial_DataReceived(object sender, SerialDataReceivedEventArgs e)
+        private static void ComSerial_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
             try
             {

@@ -8,7 +8,7 @@ namespace QrDisplayFree
         /// <summary>
         /// The main entry point for the application.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] [STAThread]
+        [STAThread]
         static void Main()
         {
             Application.EnableVisualStyles();

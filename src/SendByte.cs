@@ -10,7 +10,7 @@ namespace QrDisplayFree
         public static readonly object _lock = new object();
         public static object readlock = new object();
         public static bool ll;
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public static void Write(byte[] byteArrya)
+        public static void Write(byte[] byteArrya)
         {
             try
             {
@@ -41,7 +41,7 @@ namespace QrDisplayFree
             }
             ll = false;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public static void WriteWithChunk(byte[] byteArrya)
+        public static void WriteWithChunk(byte[] byteArrya)
         {
             try
             {
@@ -84,7 +84,7 @@ namespace QrDisplayFree
             }
             ll = false;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public static void Write(string value)
+        public static void Write(string value)
         {
             try
             {
@@ -111,7 +111,7 @@ namespace QrDisplayFree
             }
             ll = false;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public static void WriteWithoutNewLine(string value)
+        public static void WriteWithoutNewLine(string value)
         {
             try
             {
@@ -138,7 +138,7 @@ namespace QrDisplayFree
             }
             ll = false;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public static string read()
+        public static string read()
         {
             try
             {
@@ -174,7 +174,7 @@ namespace QrDisplayFree
                 return "";
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public static string readAll()
+        public static string readAll()
         {
             try
             {

@@ -5,7 +5,7 @@ namespace QrDisplayFree
 {
     public static class ShowVolumeControl
     {
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public static void Show(bool checkPlayAudio)
+        public static void Show(bool checkPlayAudio)
         {
             try
             {

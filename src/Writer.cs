@@ -12,7 +12,6 @@ namespace QrDisplayFree
         /// </summary>
         static object _lock = new object();
         static object _lock1 = new object();
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void Log(string WriteString)
         {
             try
@@ -33,7 +32,6 @@ namespace QrDisplayFree
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void Write(string WriteString)
         {
             try
@@ -48,7 +46,6 @@ namespace QrDisplayFree
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void Write11(string WriteString)
         {
             try
@@ -63,7 +60,6 @@ namespace QrDisplayFree
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void Write1(string WriteString)
         {
             try

@@ -18,7 +18,7 @@ namespace QrDisplayFree.Properties {
         private static global::System.Globalization.CultureInfo resourceCulture;
         
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] internal Resources() {
+        internal Resources() {
         }
         
         /// <summary>
@@ -26,7 +26,7 @@ namespace QrDisplayFree.Properties {
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
         internal static global::System.Resources.ResourceManager ResourceManager {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("QrDisplayFree.Properties.Resources", typeof(Resources).Assembly);
                     resourceMan = temp;
@@ -41,10 +41,10 @@ namespace QrDisplayFree.Properties {
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
         internal static global::System.Globalization.CultureInfo Culture {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 return resourceCulture;
             }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] set {
+            set {
                 resourceCulture = value;
             }
         }
@@ -53,7 +53,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap _1492523977_StepForwardNormalBlue {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("1492523977_StepForwardNormalBlue", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -63,7 +63,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap _1492525039_StepForwardNormal {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("1492525039_StepForwardNormal", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -73,7 +73,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap _1492525041_Play1Hot {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("1492525041_Play1Hot", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -83,7 +83,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap _1492525120_Play1Hot {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("1492525120_Play1Hot", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -93,7 +93,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap _1492525123_StepForwardNormal {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("1492525123_StepForwardNormal", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -103,7 +103,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap basket5_5_256 {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("basket5_5_256", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -113,7 +113,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap BSNL_gifts_Double_Data_Offer_to_Prepaid_Customers {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("BSNL_gifts_Double_Data_Offer_to_Prepaid_Customers", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -123,7 +123,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap Dishtv_add {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("Dishtv_add", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -133,7 +133,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap docomo {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("docomo", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -143,7 +143,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap download123 {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("download123", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -153,7 +153,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap download1231 {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("download1231", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -163,7 +163,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap icons8_Add_Property_24 {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("icons8_Add_Property_24", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -173,7 +173,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap icons8_Checkmark_32 {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("icons8_Checkmark_32", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -183,7 +183,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap icons8_Delete_32 {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("icons8_Delete_32", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -193,7 +193,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap icons8_Edit_Property_24 {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("icons8_Edit_Property_24", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -203,7 +203,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap icons8_Refresh_24 {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("icons8_Refresh_24", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -213,7 +213,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap icons8_Refresh_241 {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("icons8_Refresh_241", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -223,7 +223,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap icons8_Refresh_2411 {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("icons8_Refresh_241 1", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -233,7 +233,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap icons8_Registration_32 {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("icons8_Registration_32", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -243,7 +243,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap icons8_Remove_User_Male_32 {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("icons8_Remove_User_Male_32", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -253,7 +253,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap icons8_Search_24 {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("icons8_Search_24", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -263,7 +263,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap icons8_Search_24___Copy {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("icons8_Search_24 - Copy", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -273,7 +273,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap icons8_Search_241 {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("icons8_Search_241", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -283,7 +283,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap images123 {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("images123", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -293,7 +293,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap indian_rupee_512 {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("indian_rupee_512", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -303,7 +303,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap Media_quicktime_icon {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("Media-quicktime-icon", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -313,7 +313,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap pc_with_qr_code_concept_colored_icon_vector {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("pc-with-qr-code-concept-colored-icon-vector", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -323,7 +323,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap pc_with_qr_code_concept_colored_icon_vector__1_ {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("pc-with-qr-code-concept-colored-icon-vector_(1)", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
@@ -333,7 +333,7 @@ namespace QrDisplayFree.Properties {
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap SplashScreen {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get {
+            get {
                 object obj = ResourceManager.GetObject("SplashScreen", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
