@@ -19,8 +19,7 @@ namespace QrDisplayFree
             {
                 // The whole file text is taken as is, including any trailing newline. If the file
                 // is missing or unreadable, shopName keeps its previous value.
-                string @string = File.ReadAllText(Application.StartupPath + "//ShopName.txt");
-                shopName = @string;
+                shopName = File.ReadAllText(Application.StartupPath + "//ShopName.txt");
             }
             catch (Exception ex)
             {
@@ -31,8 +30,7 @@ namespace QrDisplayFree
         {
             try
             {
-                string @string = File.ReadAllText(Application.StartupPath + "//androidapi.txt");
-                androidApi = @string;
+                androidApi = File.ReadAllText(Application.StartupPath + "//androidapi.txt");
             }
             catch (Exception ex)
             {
@@ -47,8 +45,7 @@ namespace QrDisplayFree
             {
                 // The query template appended to androidApi, with {ORDERID}, {TIMESTAMP} and
                 // {BANKRRN} filled in by the screens.
-                string @string = File.ReadAllText(Application.StartupPath + "//paramsstr.txt");
-                paramsstr = @string;
+                paramsstr = File.ReadAllText(Application.StartupPath + "//paramsstr.txt");
             }
             catch (Exception ex)
             {
@@ -59,8 +56,7 @@ namespace QrDisplayFree
         {
             try
             {
-                string @string = File.ReadAllText(Application.StartupPath + "//jpgapi.txt");
-                wifijpgApi = @string;
+                wifijpgApi = File.ReadAllText(Application.StartupPath + "//jpgapi.txt");
                 // Guarantees a trailing "//" so later text can be appended directly. For example,
                 // "abc" becomes "abc//", and "abc//" is left as is.
                 if (wifijpgApi.ToString().EndsWith("//") == false)
@@ -95,8 +91,7 @@ namespace QrDisplayFree
         {
             try
             {
-                string @string = File.ReadAllText(Application.StartupPath + "//success.txt");
-                successgrammar = @string;
+                successgrammar = File.ReadAllText(Application.StartupPath + "//success.txt");
             }
             catch (Exception ex)
             {
@@ -106,8 +101,7 @@ namespace QrDisplayFree
             // others from loading.
             try
             {
-                string @string = File.ReadAllText(Application.StartupPath + "//fail.txt");
-                failgrammar = @string;
+                failgrammar = File.ReadAllText(Application.StartupPath + "//fail.txt");
             }
             catch (Exception ex)
             {
@@ -115,8 +109,7 @@ namespace QrDisplayFree
 
             try
             {
-                string @string = File.ReadAllText(Application.StartupPath + "//pending.txt");
-                pendinggrammar = @string;
+                pendinggrammar = File.ReadAllText(Application.StartupPath + "//pending.txt");
             }
             catch (Exception ex)
             {
@@ -124,8 +117,7 @@ namespace QrDisplayFree
 
             try
             {
-                string @string = File.ReadAllText(Application.StartupPath + "//block.txt");
-                BlockGrammar = @string;
+                BlockGrammar = File.ReadAllText(Application.StartupPath + "//block.txt");
             }
             catch (Exception ex)
             {
@@ -133,8 +125,7 @@ namespace QrDisplayFree
 
             try
             {
-                string @string = File.ReadAllText(Application.StartupPath + "//used.txt");
-                UsedGrammar = @string;
+                UsedGrammar = File.ReadAllText(Application.StartupPath + "//used.txt");
             }
             catch (Exception ex)
             {
