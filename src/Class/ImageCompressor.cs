@@ -142,10 +142,10 @@ namespace QrDisplayFree.Class
         }
 
 
-        public byte[] CompressBinaryFile(MemoryStream fileStream)
+        public byte[] CompressBinaryFile(MemoryStream markerStream)
         {
 
-            using (BinaryReader binReader = new BinaryReader(fileStream))
+            using (BinaryReader binReader = new BinaryReader(markerStream))
             {
                 // Rewinds, because the stream arrives positioned at its end after being written.
                 binReader.BaseStream.Position = 0;
