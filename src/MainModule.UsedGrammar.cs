@@ -23,15 +23,15 @@ namespace QrDisplayFree
                 // literal '|' alternation cannot be used here.
                 if (Enumerable.Contains<char>(UsedGrammar, '|'))
                 {
-                    string[] array = UsedGrammar.Split(new char[]
+                    string[] patterns = UsedGrammar.Split(new char[]
                     {
                         '|'
                     });
-                    for (int i = 0; i <= array.Length - 1; i++)
+                    for (int i = 0; i <= patterns.Length - 1; i++)
                     {
                         // A blank segment, such as one produced by a leading, trailing or doubled
                         // '|', is skipped, so the result of the last pattern tried stands.
-                        if (array[i].ToString().Trim() == "")
+                        if (patterns[i].ToString().Trim() == "")
                         {
                             continue;
                         }
@@ -43,7 +43,7 @@ namespace QrDisplayFree
                             // replacements is not trimmed. Reordering the chain changes what is
                             // matched. An invalid resulting pattern throws ArgumentException from
                             // the Regex constructor, and nothing here catches it.
-                            Regex regex = new Regex(array[i].Replace(ConstantsVB.TempConstant_19540.Resolve(),
+                            Regex regex = new Regex(patterns[i].Replace(ConstantsVB.TempConstant_19540.Resolve(),
                                 ConstantsVB.TempConstant_19546.Resolve()).Replace(ConstantsVB.TempConstant_19552.Resolve(),
                                     ConstantsVB.TempConstant_19546.Resolve()).Replace(
                                 ConstantsVB.TempConstant_19558.Resolve(), ConstantsVB.TempConstant_19546.Resolve())
@@ -126,7 +126,7 @@ namespace QrDisplayFree
                 // This is the same normalisation chain as in the list branch and must be kept
                 // identical to it, or single-pattern and multi-pattern settings will match
                 // differently.
-                string text =
+                string pattern =
                     UsedGrammar.Replace(ConstantsVB.TempConstant_19540.Resolve(),
                                         ConstantsVB.TempConstant_19546.Resolve()).Replace(
                         ConstantsVB.TempConstant_19552.Resolve(), ConstantsVB.TempConstant_19546.Resolve()
@@ -150,7 +150,7 @@ namespace QrDisplayFree
                     ConstantsVB.TempConstant_19558.Resolve(), ConstantsVB.TempConstant_19546.Resolve()).
                     Trim().Replace(ConstantsVB.TempConstant_19564.Resolve(),
                                    ConstantsVB.TempConstant_19546.Resolve());
-                Regex singleRegex = new Regex(text, RegexOptions.IgnoreCase);
+                Regex singleRegex = new Regex(pattern, RegexOptions.IgnoreCase);
                 match = singleRegex.Match(grammarMsg);
                 if (match.Success)
                 {
