@@ -17,26 +17,26 @@ namespace QrDisplayFree
         {
             dynamic result = "";
             Match m = null;
-            string[] myString = null;
+            string[] patterns = null;
 
             if (!string.IsNullOrEmpty(BlockGrammar))
             {
                 if (BlockGrammar.Contains("|"))
                 {
-                    myString = BlockGrammar.Split('|');
+                    patterns = BlockGrammar.Split('|');
                     // array is divided in single regex
-                    for (int x = 0; x <= myString.Length - 1; x++)
+                    for (int x = 0; x <= patterns.Length - 1; x++)
                     {   
                         // A blank segment, such as from a trailing bar, is skipped and leaves the
                         // result as it was.
-                        if (myString[x].ToString().Trim() == "")
+                        if (patterns[x].ToString().Trim() == "")
                         {
                             continue;
                         }
                         else
                         {
                             //trim new line ready regex
-                            string p = myString[x].Replace("~sp~", "[ ]").Replace("~n~", "").Replace("~r~", "").Trim().Replace("~t~", "[\t]").Replace("$RDF(", "(?<").Replace(")RDF$", ">(?<=$|[^\\)]).*?)(?=(\\;|$))").Replace("(B)", "(.{1})").Replace("(TB)", "(\v)").Replace("(STB)", "(\x11)").Replace("(ETB)", "(\x12)").Replace("(ANYNUM)", "([+-]?[0-9]+)").Replace("(ANYNUMSPACE)", "([- 0-9]+)").Replace("(NUMLIST)", "((?<=^|DELIM)&&&&)");
+                            string p = patterns[x].Replace("~sp~", "[ ]").Replace("~n~", "").Replace("~r~", "").Trim().Replace("~t~", "[\t]").Replace("$RDF(", "(?<").Replace(")RDF$", ">(?<=$|[^\\)]).*?)(?=(\\;|$))").Replace("(B)", "(.{1})").Replace("(TB)", "(\v)").Replace("(STB)", "(\x11)").Replace("(ETB)", "(\x12)").Replace("(ANYNUM)", "([+-]?[0-9]+)").Replace("(ANYNUMSPACE)", "([- 0-9]+)").Replace("(NUMLIST)", "((?<=^|DELIM)&&&&)");
 
                             // The message is rewritten again for every pattern, so each later
                             // pattern sees the already trimmed and replaced text.
