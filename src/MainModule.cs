@@ -258,10 +258,9 @@ namespace QrDisplayFree
                 // There is no existence check or default file here. If the file is missing,
                 // displayType keeps its previous value, which is null before the first successful
                 // read.
-                string displayType_config = File.ReadAllText(Application.StartupPath + "//" + "DisplayType.txt");
                 // The text is not trimmed, so a trailing newline in the file becomes part of
                 // displayType.
-                displayType = displayType_config;
+                displayType = File.ReadAllText(Application.StartupPath + "//" + "DisplayType.txt");
             }
             catch
             {
@@ -380,11 +379,10 @@ namespace QrDisplayFree
             {
                 if (File.Exists(Application.StartupPath + "//" + "calltokentype.txt"))
                 {
-                    string data1 = File.ReadAllText(Application.StartupPath + "//" + "calltokentype.txt");
                     // The value is taken untrimmed, so compare it with care if the file ends in a
                     // newline. On an exception the previous value is kept, because the catch sets
                     // nothing.
-                    callconsoletype = data1;
+                    callconsoletype = File.ReadAllText(Application.StartupPath + "//" + "calltokentype.txt");
                 }
                 else
                 {
@@ -566,8 +564,7 @@ namespace QrDisplayFree
                 {
                     // Each line becomes one element, with no trimming and no removal of blank
                     // lines.
-                    string[] data1 = File.ReadAllLines(Application.StartupPath + "//" + "chunk.txt");
-                    chunk = data1;
+                    chunk = File.ReadAllLines(Application.StartupPath + "//" + "chunk.txt");
                 }
                 else
                 {
@@ -593,8 +590,7 @@ namespace QrDisplayFree
                 // The MQTT, welcome and company readers have no default file. A missing or
                 // unreadable file leaves the field unchanged, null at start-up, and the text is
                 // used untrimmed.
-                string data1 = File.ReadAllText(Application.StartupPath + "//" + "mqtttopic.txt");
-                mqtttopic = data1;
+                mqtttopic = File.ReadAllText(Application.StartupPath + "//" + "mqtttopic.txt");
             }
             catch
             {
@@ -605,8 +601,7 @@ namespace QrDisplayFree
         {
             try
             {
-                string data1 = File.ReadAllText(Application.StartupPath + "//" + "mqttpassword.txt");
-                mqttpassword = data1;
+                mqttpassword = File.ReadAllText(Application.StartupPath + "//" + "mqttpassword.txt");
             }
             catch
             {
@@ -618,8 +613,7 @@ namespace QrDisplayFree
         {
             try
             {
-                string data1 = File.ReadAllText(Application.StartupPath + "//" + "mqttusername.txt");
-                mqttusername = data1;
+                mqttusername = File.ReadAllText(Application.StartupPath + "//" + "mqttusername.txt");
             }
             catch
             {
@@ -630,9 +624,8 @@ namespace QrDisplayFree
         {
             try
             {
-                string data1 = File.ReadAllText(Application.StartupPath + "//" + "mqttport.txt");
                 // The port is kept as text, so it is parsed wherever the connection is built.
-                mqttport = data1;
+                mqttport = File.ReadAllText(Application.StartupPath + "//" + "mqttport.txt");
             }
             catch
             {
@@ -645,8 +638,7 @@ namespace QrDisplayFree
 
             try
             {
-                string data1 = File.ReadAllText(Application.StartupPath + "//" + "mqttdomain.txt");
-                mqttdomain = data1;
+                mqttdomain = File.ReadAllText(Application.StartupPath + "//" + "mqttdomain.txt");
             }
             catch
             {
@@ -658,8 +650,7 @@ namespace QrDisplayFree
         {
             try
             {
-                string data1 = File.ReadAllText(Application.StartupPath + "//" + "welcometext.txt");
-                welcomeText = data1;
+                welcomeText = File.ReadAllText(Application.StartupPath + "//" + "welcometext.txt");
             }
             catch
             {
@@ -672,8 +663,7 @@ namespace QrDisplayFree
         {
             try
             {
-                string data1 = File.ReadAllText(Application.StartupPath + "//" + "companyname.txt");
-                companyName = data1;
+                companyName = File.ReadAllText(Application.StartupPath + "//" + "companyname.txt");
             }
             catch
             {
