@@ -27,8 +27,7 @@ namespace QrDisplayFree.Class
         {
             // Four random characters, the current tick count and five more random characters, e.g.
             // "AB3D" + "638..." + "XY7QZ".
-            var order_id = RandomString(4) + DateTime.Now.Ticks + RandomString(5);
-            return order_id;
+            return RandomString(4) + DateTime.Now.Ticks + RandomString(5);
         }
     }
 }
