@@ -802,7 +802,7 @@ namespace QrDisplayFree.Class
                                     catch
                                     {
                                     }
-                                    string text5 = "";
+                                    string filename = "";
                                     // The Wi‑Fi types show a random picture from the ad folder.
                                     // The folder must exist, or `Directory.GetFiles` throws.
                                     // Extensions are compared in lower case, so `imageExtensions`
@@ -811,30 +811,30 @@ namespace QrDisplayFree.Class
                                     string path = Transaction.resource_folder + "adsvideo\\";
                                     var imageExtensions = Global.f.imageExtensions;
                                     string[] files = Directory.GetFiles(path, "*.*");
-                                    string[] array7 = files.Where(file => imageExtensions.Contains(Path.GetExtension(file).ToLower())).ToArray<string>();
-                                    if (array7.Length != 0)
+                                    string[] images = files.Where(file => imageExtensions.Contains(Path.GetExtension(file).ToLower())).ToArray<string>();
+                                    if (images.Length != 0)
                                     {
                                         // A new Random per call is seeded from the clock, so two
                                         // payments in very quick succession may pick the same
                                         // image.
                                         Random random = new Random();
-                                        text5 = array7[random.Next(array7.Length)];
+                                        filename = images[random.Next(images.Length)];
                                     }
                                     else
                                     {
                                         // With no matching files, the JPEG template in the
                                         // resource folder is used instead, and it must exist.
-                                        text5 = Transaction.resource_folder + "background.jpg";
+                                        filename = Transaction.resource_folder + "background.jpg";
                                     }
-                                    if (string.IsNullOrWhiteSpace(text5))
+                                    if (string.IsNullOrWhiteSpace(filename))
                                     {
-                                        text5 = Transaction.resource_folder + "background.jpg";
+                                        filename = Transaction.resource_folder + "background.jpg";
                                     }
-                                    Bitmap bitmap3 = (Bitmap)Image.FromFile(text5);
+                                    Bitmap picked = (Bitmap)Image.FromFile(filename);
                                     // "wifi" uploads landscape 800x480. The "wifijpg" case below
                                     // uses portrait 480x800.
-                                    Bitmap resized = new Bitmap(bitmap3, new Size(800, 480));
-                                    bitmap3.Dispose();
+                                    Bitmap resized = new Bitmap(picked, new Size(800, 480));
+                                    picked.Dispose();
                                     try
                                     {
                                         Global.mainform.pictureBox1.Invoke((MethodInvoker)delegate
@@ -931,27 +931,27 @@ namespace QrDisplayFree.Class
                                     catch
                                     {
                                     }
-                                    string text6 = "";
+                                    string filename = "";
                                     string path2 = Transaction.resource_folder + "adsvideo\\";
                                     var imageExtensions2 = Global.f.imageExtensions;
                                     string[] files2 = Directory.GetFiles(path2, "*.*");
-                                    string[] array9 = files2.Where(file => imageExtensions2.Contains(Path.GetExtension(file).ToLower())).ToArray<string>();
-                                    if (array9.Length != 0)
+                                    string[] images = files2.Where(file => imageExtensions2.Contains(Path.GetExtension(file).ToLower())).ToArray<string>();
+                                    if (images.Length != 0)
                                     {
                                         Random random2 = new Random();
-                                        text6 = array9[random2.Next(array9.Length)];
+                                        filename = images[random2.Next(images.Length)];
                                     }
                                     else
                                     {
-                                        text6 = Transaction.resource_folder + "background.jpg";
+                                        filename = Transaction.resource_folder + "background.jpg";
                                     }
-                                    if (string.IsNullOrWhiteSpace(text6))
+                                    if (string.IsNullOrWhiteSpace(filename))
                                     {
-                                        text6 = Transaction.resource_folder + "background.jpg";
+                                        filename = Transaction.resource_folder + "background.jpg";
                                     }
-                                    Bitmap bitmap4 = (Bitmap)Image.FromFile(text6);
-                                    Bitmap resized = new Bitmap(bitmap4, new Size(480, 800));
-                                    bitmap4.Dispose();
+                                    Bitmap picked = (Bitmap)Image.FromFile(filename);
+                                    Bitmap resized = new Bitmap(picked, new Size(480, 800));
+                                    picked.Dispose();
                                     try
                                     {
                                         Global.mainform.pictureBox1.Invoke((MethodInvoker)delegate
@@ -1051,27 +1051,27 @@ namespace QrDisplayFree.Class
                                         catch
                                         {
                                         }
-                                        string text7 = "";
+                                        string filename = "";
                                         string path3 = Transaction.resource_folder + "adsvideo\\";
                                         var imageExtensions3 = Global.f.imageExtensions;
                                         string[] files3 = Directory.GetFiles(path3, "*.*");
-                                        string[] array11 = files3.Where(file => imageExtensions3.Contains(Path.GetExtension(file).ToLower())).ToArray<string>();
-                                        if (array11.Length != 0)
+                                        string[] images = files3.Where(file => imageExtensions3.Contains(Path.GetExtension(file).ToLower())).ToArray<string>();
+                                        if (images.Length != 0)
                                         {
                                             Random random3 = new Random();
-                                            text7 = array11[random3.Next(array11.Length)];
+                                            filename = images[random3.Next(images.Length)];
                                         }
                                         else
                                         {
-                                            text7 = Transaction.resource_folder + "background.jpg";
+                                            filename = Transaction.resource_folder + "background.jpg";
                                         }
-                                        if (string.IsNullOrWhiteSpace(text7))
+                                        if (string.IsNullOrWhiteSpace(filename))
                                         {
-                                            text7 = Transaction.resource_folder + "background.jpg";
+                                            filename = Transaction.resource_folder + "background.jpg";
                                         }
-                                        Bitmap bitmap5 = (Bitmap)Image.FromFile(text7);
-                                        Bitmap resized = new Bitmap(bitmap5, new Size(800, 480));
-                                        bitmap5.Dispose();
+                                        Bitmap picked = (Bitmap)Image.FromFile(filename);
+                                        Bitmap resized = new Bitmap(picked, new Size(800, 480));
+                                        picked.Dispose();
                                         try
                                         {
                                             Global.mainform.pictureBox1.Invoke((MethodInvoker)delegate
@@ -1145,27 +1145,27 @@ namespace QrDisplayFree.Class
                                         catch
                                         {
                                         }
-                                        string text8 = "";
+                                        string filename = "";
                                         string path4 = Transaction.resource_folder + "adsvideo\\";
                                         var imageExtensions4 = Global.f.imageExtensions;
                                         string[] files4 = Directory.GetFiles(path4, "*.*");
-                                        string[] array13 = files4.Where(file => imageExtensions4.Contains(Path.GetExtension(file).ToLower())).ToArray<string>();
-                                        if (array13.Length != 0)
+                                        string[] images = files4.Where(file => imageExtensions4.Contains(Path.GetExtension(file).ToLower())).ToArray<string>();
+                                        if (images.Length != 0)
                                         {
                                             Random random4 = new Random();
-                                            text8 = array13[random4.Next(array13.Length)];
+                                            filename = images[random4.Next(images.Length)];
                                         }
                                         else
                                         {
-                                            text8 = Transaction.resource_folder + "background.jpg";
+                                            filename = Transaction.resource_folder + "background.jpg";
                                         }
-                                        if (string.IsNullOrWhiteSpace(text8))
+                                        if (string.IsNullOrWhiteSpace(filename))
                                         {
-                                            text8 = Transaction.resource_folder + "background.jpg";
+                                            filename = Transaction.resource_folder + "background.jpg";
                                         }
-                                        Bitmap bitmap6 = (Bitmap)Image.FromFile(text8);
-                                        Bitmap resized = new Bitmap(bitmap6, new Size(480, 800));
-                                        bitmap6.Dispose();
+                                        Bitmap picked = (Bitmap)Image.FromFile(filename);
+                                        Bitmap resized = new Bitmap(picked, new Size(480, 800));
+                                        picked.Dispose();
                                         try
                                         {
                                             Global.mainform.pictureBox1.Invoke((MethodInvoker)delegate
