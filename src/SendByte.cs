@@ -9,14 +9,14 @@ namespace QrDisplayFree
         public static DateTime lastSend;
         public static readonly object _lock = new object();
         public static object readlock = new object();
-        public static bool ll;
+        public static bool sending;
         public static void Write(byte[] byteArrya)
         {
             try
             {
                 lock (_lock)
                 {
-                    ll = true;
+                    sending = true;
                     if (Global.f.serialType != 1)
                     {
                         for (int i = 0; i < byteArrya.Length; i++)
@@ -39,7 +39,7 @@ namespace QrDisplayFree
                 // The write failed, so lastSend keeps the time of the last write that went out.
                 Writer.Log(Environment.NewLine + DateTime.Now + Environment.NewLine + "SendByte: " + ex.Message);
             }
-            ll = false;
+            sending = false;
         }
         public static void WriteWithChunk(byte[] byteArrya)
         {
@@ -47,7 +47,7 @@ namespace QrDisplayFree
             {
                 lock (_lock)
                 {
-                    ll = true;
+                    sending = true;
                     if (Global.f.serialType != 1)
                     {
                         for (int offset = 0; offset < byteArrya.Length; offset += Global.f.chunkSize)
@@ -82,7 +82,7 @@ namespace QrDisplayFree
             {
                 Writer.Log(Environment.NewLine + DateTime.Now + Environment.NewLine + "SendByte: " + ex.Message);
             }
-            ll = false;
+            sending = false;
         }
         public static void Write(string value)
         {
@@ -90,7 +90,7 @@ namespace QrDisplayFree
             {
                 lock (_lock)
                 {
-                    ll = true;
+                    sending = true;
                     if (Global.f.serialType != 1)
                     {
                         Class.MySerial.comSerial.WriteLine(value);
@@ -109,7 +109,7 @@ namespace QrDisplayFree
             {
                 Writer.Log(Environment.NewLine + DateTime.Now + Environment.NewLine + "SendByte: " + ex.Message);
             }
-            ll = false;
+            sending = false;
         }
         public static void WriteWithoutNewLine(string value)
         {
@@ -117,7 +117,7 @@ namespace QrDisplayFree
             {
                 lock (_lock)
                 {
-                    ll = true;
+                    sending = true;
                     if (Global.f.serialType != 1)
                     {
                         Class.MySerial.comSerial.Write(value);
@@ -136,7 +136,7 @@ namespace QrDisplayFree
             {
                 Writer.Log(Environment.NewLine + DateTime.Now + Environment.NewLine + "SendByte: " + ex.Message);
             }
-            ll = false;
+            sending = false;
         }
         public static string read()
         {
@@ -144,7 +144,7 @@ namespace QrDisplayFree
             {
                 lock (readlock)
                 {
-                    ll = true;
+                    sending = true;
                     string str = "";
                     if (Global.f.serialType != 1)
                     {
@@ -154,23 +154,23 @@ namespace QrDisplayFree
                     {
                         str = MySerialCore.comSerial.ReadLine();
                     }
-                    ll = false;
+                    sending = false;
                     return str;
                 }
             }
             catch (ObjectDisposedException)
             {
-                ll = false;
+                sending = false;
                 return "";
             }
             catch (ThreadAbortException)
             {
-                ll = false;
+                sending = false;
                 return "";
             }
             catch 
             {
-                ll = false;
+                sending = false;
                 return "";
             }
         }
@@ -180,7 +180,7 @@ namespace QrDisplayFree
             {
                 lock (readlock)
                 {
-                    ll = true;
+                    sending = true;
                     string str = "";
                     if (Global.f.serialType != 1)
                     {
@@ -190,23 +190,23 @@ namespace QrDisplayFree
                     {
                         str = MySerialCore.comSerial.ReadExisting();
                     }
-                    ll = false;
+                    sending = false;
                     return str;
                 }
             }
             catch (ObjectDisposedException)
             {
-                ll = false;
+                sending = false;
                 return "";
             }
             catch (ThreadAbortException)
             {
-                ll = false;
+                sending = false;
                 return "";
             }
             catch
             {
-                ll = false;
+                sending = false;
                 return "";
             }
         }

@@ -12,11 +12,11 @@ namespace QrDisplayFree
                 if (checkPlayAudio)
                 {
 
-                    VolumeControl sf2 = System.Windows.Forms.Application.OpenForms.OfType<VolumeControl>().FirstOrDefault();
-                    if (sf2 != null)
+                    VolumeControl openForm = System.Windows.Forms.Application.OpenForms.OfType<VolumeControl>().FirstOrDefault();
+                    if (openForm != null)
                     {
-                        sf2.BringToFront();
-                        sf2.Focus();
+                        openForm.BringToFront();
+                        openForm.Focus();
                     }
                     else
                     {
