@@ -41,7 +41,7 @@ namespace uPLibrary.Networking.M2Mqtt
             if (!string.IsNullOrEmpty(username)) flags |= 0x80;
             if (!string.IsNullOrEmpty(username) && !string.IsNullOrEmpty(password)) flags |= 0x40;
             body.Add(flags);
-            body.Add(0); body.Add(60); // keep alive, seconds
+            body.Add(0); body.Add(0); // keep alive 0: no ping is sent, so the broker keeps a quiet link open
             AddString(body, clientId);
             if ((flags & 0x80) != 0) AddString(body, username);
             if ((flags & 0x40) != 0) AddString(body, password);
