@@ -67,6 +67,17 @@ namespace QrDisplayFree.Tests
         }
 
         [Fact]
+        public void WifiSuccessUploadsAPictureFromTheAdFolder()
+        {
+            MainModule f = Ui.Use("wifi");
+            var requests = Ui.HttpDisplay("OK", out string url);
+            f.wifijpgApi1 = url;
+            new DisPlayQR().ShowSuccess("7", "ORD5", "", "", "", "RRN5", false);
+            Assert.True(requests.TryTake(out string request, 10000));
+            Assert.Equal("/upload.php", request);
+        }
+
+        [Fact]
         public void HttpsApiCallsDoNotEnableSsl3()
         {
             MainModule f = Ui.Use("androidapi");
